@@ -1,0 +1,7 @@
+using KidsSafeShared.Models;
+
+namespace KidsSafeDesktop.Pages;
+
+public partial class ParentDashboardPage : ContentPage
+{
+}

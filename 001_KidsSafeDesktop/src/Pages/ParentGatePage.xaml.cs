@@ -1,0 +1,50 @@
+using KidsSafeDesktop.ViewModels;
+
+namespace KidsSafeDesktop.Pages;
+
+public partial class ParentGatePage : ContentPage
+{
+    private readonly ParentGateViewModel _vm;
+
+    public ParentGatePage()
+    {
+        InitializeComponent();
+        NavigationPage.SetHasNavigationBar(this, false);
+        _vm = new ParentGateViewModel();
+        BindingContext = _vm;
+        _vm.Success += OnSuccess;
+    }
+
+    protected override void OnAppearing()
+    {
+        base.OnAppearing();
+        // Init runs before HasPin is read, so the check below sees the current PIN state each time
+        // the page appears.
+        _vm.Init();
+        // With no PIN set, the gate is skipped and the settings open at once.
+        if (!_vm.HasPin)
+        {
+            NavigateToDashboard();
+        }
+    }
+
+    private async void OnSubmit(object? sender, EventArgs e)
+    {
+        if (_vm.TrySubmit())
+        {
+            await NavigateToDashboard();
+        }
+    }
+
+    private async void OnBackToHome(object? sender, EventArgs e)
+    {
+        // Popping this page returns to the children's desktop that pushed it.
+        await Navigation.PopAsync();
+    }
+
+    private async Task NavigateToDashboard() =>
+        await Navigation.PushAsync(new ParentDashboardPage());
+
+    private async void OnSuccess(object? sender, EventArgs e) =>
+        await NavigateToDashboard();
+}
