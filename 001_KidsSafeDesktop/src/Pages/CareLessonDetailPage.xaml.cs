@@ -76,7 +76,7 @@ public partial class CareLessonDetailPage : ContentPage
         var parts = new List<string> { _lesson.Title, _lesson.Subtitle };
         // Each section is read as its title, a Chinese full stop, then its content, e.g. "安全。内容",
         // so the reader pauses between them.
-        parts.AddRange(_lesson.Sections.Select(s => s.Title + "。" + s.Content));
+        parts.AddRange(_lesson.Sections.Select(s => s.Label + "。" + s.Text));
         parts.Add(_lesson.KeyLine);
         return string.Join("\n", parts);
     }

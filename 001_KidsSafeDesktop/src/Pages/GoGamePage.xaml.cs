@@ -147,7 +147,7 @@ public partial class GoGamePage : ContentPage
         {
             // If the engine rejects the AI's chosen point, the computer passes instead, so the
             // turn always comes back to the child.
-            if (_engine.Play(row, col) != GoMoveResult.Accepted)
+            if (_engine.Play(row, col) != GoMoveResult.Ok)
             {
                 _engine.Pass();
             }

@@ -136,8 +136,8 @@ public partial class MazeGamePage : ContentPage
                 HorizontalOptions = LayoutOptions.Center,
                 VerticalOptions = LayoutOptions.Center,
             };
-            Grid.SetRow(startImg, _vm.StartPos.r);
-            Grid.SetColumn(startImg, _vm.StartPos.c);
+            Grid.SetRow(startImg, _vm.StartPos.R);
+            Grid.SetColumn(startImg, _vm.StartPos.C);
             MazeGrid.Children.Add(startImg);
 
             // End marker overlay
@@ -150,8 +150,8 @@ public partial class MazeGamePage : ContentPage
                 HorizontalOptions = LayoutOptions.Center,
                 VerticalOptions = LayoutOptions.Center,
             };
-            Grid.SetRow(endImg, _vm.End.r);
-            Grid.SetColumn(endImg, _vm.End.c);
+            Grid.SetRow(endImg, _vm.End.R);
+            Grid.SetColumn(endImg, _vm.End.C);
             MazeGrid.Children.Add(endImg);
 
             // Avatar (panda)

@@ -1,5 +1,6 @@
 using KidsSafeDesktop.Models;
 using KidsSafeDesktop.Services;
+using Microsoft.Maui.Layouts;
 
 namespace KidsSafeDesktop.Pages;
 

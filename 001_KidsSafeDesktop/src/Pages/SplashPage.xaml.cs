@@ -1,4 +1,3 @@
-using KidsSafeDesktop.Accounts;
 using KidsSafeDesktop.Helpers;
 using KidsSafeDesktop.Services;
 using Microsoft.Maui.Controls.Shapes;

@@ -39,7 +39,7 @@ public class StubSoundService : ISoundService
     public void PlayCorrect() { }
     public void PlayWrong() { }
     public void PlayWin() { }
-    public void PlayNotes(IReadOnlyList<(double tHalf, int hz)> notes) { }
+    public void PlayNotes(IReadOnlyList<(double Freq, int Ms)> notes) { }
 }
 
 /// <summary>

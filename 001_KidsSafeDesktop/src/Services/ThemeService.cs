@@ -5,6 +5,7 @@ using System.Runtime.CompilerServices;
 using Microsoft.Maui.Controls;
 using Microsoft.Maui.Graphics;
 using KidsSafeDesktop.Models;
+using AppTheme = KidsSafeDesktop.Models.AppTheme;
 
 namespace KidsSafeDesktop.Services;
 
