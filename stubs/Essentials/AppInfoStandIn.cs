@@ -7,20 +7,20 @@ namespace KidsSafeDesktop.Stubs;
 
 internal sealed class AppInfoStandIn : IAppInfo
 {
-    private static readonly Assembly Program = typeof(AppInfoStandIn).Assembly;
+    private static readonly Assembly ProgramAssembly = typeof(AppInfoStandIn).Assembly;
 
-    public string PackageName => Program.GetName().Name!;
+    public string PackageName => ProgramAssembly.GetName().Name!;
 
     public string Name =>
-        Program.GetCustomAttribute<AssemblyProductAttribute>()?.Product
-        ?? Program.GetCustomAttribute<AssemblyTitleAttribute>()?.Title
+        ProgramAssembly.GetCustomAttribute<AssemblyProductAttribute>()?.Product
+        ?? ProgramAssembly.GetCustomAttribute<AssemblyTitleAttribute>()?.Title
         ?? PackageName;
 
-    public Version Version => Program.GetName().Version ?? new Version(1, 0);
+    public Version Version => ProgramAssembly.GetName().Version ?? new Version(1, 0);
 
     /// <summary>The informational version without its "+commit" suffix, else the assembly version.</summary>
     public string VersionString =>
-        Program.GetCustomAttribute<AssemblyInformationalVersionAttribute>()?.InformationalVersion.Split('+')[0]
+        ProgramAssembly.GetCustomAttribute<AssemblyInformationalVersionAttribute>()?.InformationalVersion.Split('+')[0]
         ?? Version.ToString(3);
 
     public string BuildString => Version.Build.ToString(CultureInfo.InvariantCulture);

@@ -1,7 +1,7 @@
 // Stand-in for the Windows host's part of MAUI Essentials: plain net10.0 builds of
 // Microsoft.Maui.Essentials throw NotImplementedInReferenceAssemblyException (or answer "Unknown")
 // where MAUI's Windows build supplies Preferences, FileSystem, AppInfo, DeviceInfo, DeviceDisplay,
-// Connectivity, Browser, Launcher, Share, Clipboard, Screenshot, HapticFeedback and TextToSpeech.
+// Connectivity, SecureStorage, Browser, Launcher, Share, Clipboard, Screenshot, HapticFeedback and TextToSpeech.
 // Install() hands each Essentials class an implementation from this folder through its internal
 // SetDefault/SetCurrent, as the platform does. MainThread is the host dispatcher's business.
 using System.Reflection;
@@ -43,6 +43,7 @@ public static class EssentialsStandIns
 
             Set(typeof(FileSystem), "SetCurrent", typeof(IFileSystem), new FileSystemStandIn(data));
             Set(typeof(Preferences), "SetDefault", typeof(IPreferences), new PreferencesStandIn(Path.Combine(data, "preferences.json")));
+            Set(typeof(SecureStorage), "SetDefault", typeof(ISecureStorage), new SecureStorageStandIn(Path.Combine(data, "secure_storage.json")));
 
             if (_devicesInstalled)
                 return;

@@ -25,6 +25,10 @@ public class WeatherService : IWeatherService
         Timeout = TimeSpan.FromSeconds(8)
     };
 
+    // KIDSSAFE_WEATHER_URL（如 http://127.0.0.1:5080）把公共天气地址的协议+主机换成本机替身服务器；不设时照原地址访问。
+    private static string At(string url) => Environment.GetEnvironmentVariable("KIDSSAFE_WEATHER_URL") is { Length: > 0 } b
+        ? b.TrimEnd('/') + url[url.IndexOf('/', url.IndexOf("//") + 2)..] : url;
+
     public async Task<WeatherInfo?> GetCurrentAsync(string city = "auto")
     {
         if (!HasNetwork()) return null;
@@ -37,7 +41,7 @@ public class WeatherService : IWeatherService
             // a comma decimal separator would change the query.
             var url = $"https://api.open-meteo.com/v1/forecast?latitude={lat.Value:0.000}&longitude={lon.Value:0.000}" +
                       $"&current=temperature_2m,relative_humidity_2m,weather_code,wind_speed_10m&timezone=auto";
-            using var resp = await _http.GetAsync(url);
+            using var resp = await _http.GetAsync(At(url));
             if (!resp.IsSuccessStatusCode) return null;
             using var stream = await resp.Content.ReadAsStreamAsync();
             using var doc = await JsonDocument.ParseAsync(stream);
@@ -66,7 +70,7 @@ public class WeatherService : IWeatherService
                       $"&current=temperature_2m,relative_humidity_2m,weather_code,wind_speed_10m" +
                       $"&hourly=temperature_2m,weather_code,precipitation_probability" +
                       $"&forecast_days=1&timezone=auto";
-            using var resp = await _http.GetAsync(url);
+            using var resp = await _http.GetAsync(At(url));
             if (!resp.IsSuccessStatusCode) return null;
             using var stream = await resp.Content.ReadAsStreamAsync();
             using var doc = await JsonDocument.ParseAsync(stream);
@@ -258,7 +262,7 @@ public class WeatherService : IWeatherService
             {
                 var q = Uri.EscapeDataString(trimmed);
                 var geoUrl = $"https://geocoding-api.open-meteo.com/v1/search?name={q}&count=1&language=zh&format=json";
-                using var resp = await _http.GetAsync(geoUrl);
+                using var resp = await _http.GetAsync(At(geoUrl));
                 if (resp.IsSuccessStatusCode)
                 {
                     using var stream = await resp.Content.ReadAsStreamAsync();
@@ -284,7 +288,7 @@ public class WeatherService : IWeatherService
         // 自动定位 → IP 定位（ipwho.is 免费，无需 key）
         try
         {
-            using var resp = await _http.GetAsync("https://ipwho.is/");
+            using var resp = await _http.GetAsync(At("https://ipwho.is/"));
             if (resp.IsSuccessStatusCode)
             {
                 using var stream = await resp.Content.ReadAsStreamAsync();
