@@ -15,7 +15,6 @@ using System.Reflection;
 using System.Runtime.ExceptionServices;
 using System.Text;
 using System.Text.RegularExpressions;
-using Microsoft.Maui.Dispatching;
 using Microsoft.UI.Dispatching;
 using Microsoft.UI.Windowing;
 
@@ -35,6 +34,8 @@ public sealed class HostDriver : IDisposable
     private DispatcherQueueController? _controller;
     private MauiWinUIApplication? _app;
     private VisualElement? _focused;
+    // The UI thread's context for the current command: it counts the handlers the command started.
+    private DispatcherQueueSynchronizationContext? _commandContext;
 
     public HostDriver(TextWriter? output = null) => Out = TextWriter.Synchronized(output ?? Console.Out);
 
@@ -47,7 +48,16 @@ public sealed class HostDriver : IDisposable
     /// <summary>The longest a command waits for the UI thread to become quiet.</summary>
     public TimeSpan MaxWait { get; set; } = TimeSpan.FromSeconds(5);
 
-    public bool HasExited => _controller?.DispatcherQueue.Completion.IsCompleted ?? true;
+    /// <summary>
+    /// How long a command waits for the async event handlers it started (which may await a later
+    /// tap) and for the first tick of the timers it started.
+    /// </summary>
+    public TimeSpan HandlerWait { get; set; } = TimeSpan.FromSeconds(2);
+
+    public bool HasExited => Exited.IsCompleted;
+
+    /// <summary>Completes when the program ends (the app quit, the window closed, or Shutdown).</summary>
+    public Task Exited => _controller?.DispatcherQueue.Completion ?? Task.CompletedTask;
 
     /// <summary>What the UI thread threw (on Windows each would have ended the program).</summary>
     public IReadOnlyList<Exception> Errors
@@ -79,6 +89,11 @@ public sealed class HostDriver : IDisposable
     {
         lock (RunGate)
         {
+            // A run whose program has already ended is cleared up; one still going is not ended here.
+            if (s_running is { HasExited: true } ended)
+            {
+                ended.Shutdown();
+            }
             if (s_running != null)
             {
                 throw new InvalidOperationException("A run is still going; Shutdown() it first.");
@@ -93,7 +108,7 @@ public sealed class HostDriver : IDisposable
             OnUi(() =>
             {
                 // What WinUI's generated Main does in Application.Start: the UI thread's context, the app.
-                SynchronizationContext.SetSynchronizationContext(new DispatcherQueueSynchronizationContext(queue));
+                NewCommandContext(queue);
                 var app = new KidsSafeDesktop.WinUI.App();
                 _app = app;
                 app.Out = Out;
@@ -141,8 +156,8 @@ public sealed class HostDriver : IDisposable
             _controller = null;
             _app = null;
             _focused = null;
-            IPlatformApplication.Current = null;
-            DispatcherProvider.SetCurrent(null);
+            // IPlatformApplication.Current and the dispatcher provider stay until the next launch
+            // replaces them, so work the ended run left on other threads still finds its services.
             lock (RunGate)
             {
                 if (s_running == this)
@@ -186,7 +201,18 @@ public sealed class HostDriver : IDisposable
 
     public void OnUi(Action action) => OnUi(() => { action(); return 0; });
 
-    /// <summary>Waits until the UI thread is quiet (timers aside), a dialog waits, or MaxWait passes.</summary>
+    private void NewCommandContext(DispatcherQueue queue)
+    {
+        queue.MarkCommand();
+        _commandContext = new DispatcherQueueSynchronizationContext(queue);
+        SynchronizationContext.SetSynchronizationContext(_commandContext);
+    }
+
+    /// <summary>
+    /// Waits until the UI thread is quiet (timers aside) and the last command's async handlers have
+    /// finished and its new timers have ticked once (for at most HandlerWait), or a dialog waits,
+    /// or MaxWait passes.
+    /// </summary>
     public void WaitIdle()
     {
         var queue = _controller?.DispatcherQueue;
@@ -202,7 +228,8 @@ public sealed class HostDriver : IDisposable
             {
                 return;
             }
-            if (queue.IsQuiet(Settle) && !app.Ticker.IsRunning)
+            if (queue.IsQuiet(Settle) && !app.Ticker.IsRunning
+                && (((_commandContext?.OpenOperations ?? 0) == 0 && !queue.HasArmedTimers) || clock.Elapsed >= HandlerWait))
             {
                 return;
             }
@@ -346,7 +373,7 @@ public sealed class HostDriver : IDisposable
                 Add(nodes, e, "busy", "");
                 return;
             case ProgressBar bar when !folded:
-                Add(nodes, e, "progress", $"{bar.Progress:P0}");
+                Add(nodes, e, "progress", $"{bar.Progress * 100:0}%");
                 return;
             case View v when HasGesture(v):
                 // A card's parts that do what the card does are the card, not taps of their own.
@@ -356,6 +383,10 @@ public sealed class HostDriver : IDisposable
                     Add(nodes, v, "tap", v is Label tapped ? TextOf(tapped) : Summary(v));
                 }
                 foreach (var child in Children(v)) Walk(child, folded: true, nodes, key);
+                return;
+            case Image image when !folded:
+                var name = ImageName(image.Source);
+                if (name.Length > 0) Add(nodes, image, "image", name);
                 return;
             case Label label when !folded:
                 var text = TextOf(label);
@@ -395,7 +426,11 @@ public sealed class HostDriver : IDisposable
             }
             var selected = view is SelectableItemsView s
                 && (Equals(s.SelectedItem, item) || (s.SelectedItems?.Contains(item!) ?? false));
-            Add(nodes, itemView, "item", Summary(itemView) + (selected ? " ✓" : ""), view, item, i);
+            // Items of a grid say their row and column.
+            var cell = (view as StructuredItemsView)?.ItemsLayout is GridItemsLayout { Span: > 1 } grid
+                ? $"[{i / grid.Span + 1},{i % grid.Span + 1}] "
+                : "";
+            Add(nodes, itemView, "item", cell + Summary(itemView) + (selected ? " ✓" : ""), view, item, i);
             var itemKey = HasGesture(itemView) ? GestureKey(itemView) : null;
             foreach (var child in Children(itemView)) Walk(child, folded: true, nodes, itemKey);
         }
@@ -449,7 +484,7 @@ public sealed class HostDriver : IDisposable
         Collect(root);
         if (texts.Count == 0 && root is Image image) return ImageName(image.Source);
         var summary = string.Join(" · ", texts);
-        if (summary.Length == 0) summary = root.AutomationId ?? root.ClassId ?? root.GetType().Name;
+        if (summary.Length == 0) summary = root.AutomationId ?? "(blank)";
         return summary.Length > 160 ? summary[..157] + "…" : summary;
     }
 
@@ -481,6 +516,7 @@ public sealed class HostDriver : IDisposable
             "web" => WebLine(v.Handler as HostViewHandler),
             "carousel" => $"(carousel page {n.Text}; «N = page» turns)",
             "empty" => "(empty) " + n.Text,
+            "image" => $"(image {n.Text})",
             "busy" => "(loading…)",
             "progress" => "(progress) " + n.Text,
             _ => n.Text,
@@ -572,6 +608,7 @@ public sealed class HostDriver : IDisposable
     private string Perform(string text)
     {
         var app = _app!;
+        NewCommandContext(app.Queue);
         if (app.PendingDialog is { } dialog)
         {
             return dialog.TryAnswer(text, out var error) ? "" : error!;
@@ -608,7 +645,8 @@ public sealed class HostDriver : IDisposable
         }
         var byText = nodes.FirstOrDefault(n => n.Kind == "button" && n.Text == text)
             ?? nodes.FirstOrDefault(n => n.Text == text)
-            ?? nodes.FirstOrDefault(n => n.Kind is "button" or "tap" or "item" && n.Text.Contains(text, StringComparison.OrdinalIgnoreCase));
+            ?? nodes.FirstOrDefault(n => n.Kind is "button" or "tap" or "item" && n.Text.Contains(text, StringComparison.OrdinalIgnoreCase))
+            ?? nodes.FirstOrDefault(n => n.Text.Contains(text, StringComparison.OrdinalIgnoreCase));
         return byText != null ? Tap(byText) : $"nothing called «{text}» here";
     }
 
@@ -685,7 +723,14 @@ public sealed class HostDriver : IDisposable
         var taps = view.GestureRecognizers.OfType<TapGestureRecognizer>().ToList();
         foreach (var tap in taps)
         {
-            SendTapped.Invoke(tap, [view, null]);
+            try
+            {
+                SendTapped.Invoke(tap, [view, null]);
+            }
+            catch (TargetInvocationException ex) when (ex.InnerException != null)
+            {
+                ExceptionDispatchInfo.Throw(ex.InnerException);
+            }
         }
         return taps.Count > 0;
     }

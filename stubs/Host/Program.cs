@@ -21,7 +21,13 @@ public static class Program
             {
                 Console.Write("> ");
             }
-            var line = Console.ReadLine();
+            // The app may quit by itself while the person is still typing.
+            var reading = Task.Run(Console.ReadLine);
+            if (Task.WaitAny(reading, host.Exited) == 1)
+            {
+                break;
+            }
+            var line = reading.Result;
             if (line == null)
             {
                 break;

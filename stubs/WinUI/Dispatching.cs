@@ -34,6 +34,8 @@ public sealed class DispatcherQueue
     private readonly object _gate = new();
     private readonly Queue<(DispatcherQueueHandler Callback, bool Background)> _items = new();
     private readonly List<DispatcherQueueTimer> _timers = new();
+    // Timers started by foreground work since MarkCommand that have not ticked yet.
+    private readonly HashSet<DispatcherQueueTimer> _armed = new();
     private readonly TaskCompletionSource _completion = new(TaskCreationOptions.RunContinuationsAsynchronously);
     private Thread? _thread;
     private bool _stopping;
@@ -91,6 +93,27 @@ public sealed class DispatcherQueue
         }
     }
 
+    /// <summary>The host starts a new command: from now on, timers started by its work are watched.</summary>
+    internal void MarkCommand()
+    {
+        lock (_gate)
+        {
+            _armed.Clear();
+        }
+    }
+
+    /// <summary>True while a timer started since MarkCommand has yet to tick for the first time.</summary>
+    internal bool HasArmedTimers
+    {
+        get
+        {
+            lock (_gate)
+            {
+                return _armed.Count > 0;
+            }
+        }
+    }
+
     /// <summary>True when nothing but timers is waiting.</summary>
     internal bool IsDrained
     {
@@ -129,6 +152,10 @@ public sealed class DispatcherQueue
             {
                 _timers.Add(timer);
             }
+            if (HasThreadAccess && !_inBackground)
+            {
+                _armed.Add(timer);
+            }
             Monitor.PulseAll(_gate);
         }
     }
@@ -138,6 +165,7 @@ public sealed class DispatcherQueue
         lock (_gate)
         {
             _timers.Remove(timer);
+            _armed.Remove(timer);
         }
     }
 
@@ -186,6 +214,7 @@ public sealed class DispatcherQueue
                     if (next != null && next.Due <= now)
                     {
                         tick = next;
+                        _armed.Remove(next);
                         if (next.IsRepeating)
                         {
                             next.Due = now + Ticks(next.Interval);
@@ -265,12 +294,22 @@ public sealed class DispatcherQueueTimer
     internal void RaiseTick() => Tick?.Invoke(this, null);
 }
 
-/// <summary>Posts to the queue, so an await on the UI thread comes back to it.</summary>
+/// <summary>
+/// Posts to the queue, so an await on the UI thread comes back to it. It also counts the async
+/// void methods (event handlers) started under it that have not finished yet.
+/// </summary>
 public sealed class DispatcherQueueSynchronizationContext : SynchronizationContext
 {
     private readonly DispatcherQueue _queue;
+    private int _openOperations;
 
     public DispatcherQueueSynchronizationContext(DispatcherQueue queue) => _queue = queue;
+
+    internal int OpenOperations => Volatile.Read(ref _openOperations);
+
+    public override void OperationStarted() => Interlocked.Increment(ref _openOperations);
+
+    public override void OperationCompleted() => Interlocked.Decrement(ref _openOperations);
 
     public override void Post(SendOrPostCallback d, object? state) => _queue.TryEnqueue(() => d(state));
 
@@ -299,5 +338,5 @@ public sealed class DispatcherQueueSynchronizationContext : SynchronizationConte
         }
     }
 
-    public override SynchronizationContext CreateCopy() => new DispatcherQueueSynchronizationContext(_queue);
+    public override SynchronizationContext CreateCopy() => this;
 }

@@ -58,6 +58,34 @@ public sealed class HostWindowHandler : ElementHandler<IWindow, Microsoft.UI.Xam
     protected override Microsoft.UI.Xaml.Window CreatePlatformElement() =>
         MauiContext!.Services.GetRequiredService<Microsoft.UI.Xaml.Window>();
 
+    protected override void ConnectHandler(Microsoft.UI.Xaml.Window platformView)
+    {
+        base.ConnectHandler(platformView);
+        if (VirtualView is Element window)
+        {
+            window.ChildAdded += OnChildAdded;
+        }
+    }
+
+    protected override void DisconnectHandler(Microsoft.UI.Xaml.Window platformView)
+    {
+        if (VirtualView is Element window)
+        {
+            window.ChildAdded -= OnChildAdded;
+        }
+        base.DisconnectHandler(platformView);
+    }
+
+    // A modal page is shown over the window's page: it gets its handler as it opens.
+    private void OnChildAdded(object? sender, ElementEventArgs e)
+    {
+        if (e.Element is Page page && MauiContext != null && ((IView)page).Handler?.MauiContext != MauiContext)
+        {
+            page.ToHandler(MauiContext);
+            MauiContext.Services.GetService<MauiWinUIApplication>()?.RequestLayout();
+        }
+    }
+
     private static void MapContent(HostWindowHandler handler, IWindow window)
     {
         handler.PlatformView.Content ??= handler._root;

@@ -67,21 +67,43 @@ public partial class HelpPage : ContentPage
         await Tts.SpeakAsync(SpeechText(topic), "zh", cts.Token);
     }
 
+    /// <summary>
+    /// Opens the system's speech settings (Windows: 设置 → 时间和语言 → 语音), where voices are added;
+    /// if the system will not open them, says where to find them.
+    /// </summary>
+    private async void OnOpenSpeechSettings(object? sender, EventArgs e)
+    {
+        bool opened;
+        try
+        {
+            opened = await Launcher.Default.OpenAsync(new Uri("ms-settings:speech"));
+        }
+        catch (Exception)
+        {
+            opened = false;
+        }
+        if (!opened)
+            await DisplayAlert("系统语音设置", "请手动打开：设置 → 时间和语言 → 语音，点「添加语音」安装中文语音包。", "知道了");
+    }
+
     private void OnStopSpeak(object? sender, EventArgs e) => StopSpeech();
 
     /// <summary>
     /// Title, summary and steps as one text for speech. The circled step numbers (①–⑳) are dropped,
     /// since speech engines read them oddly and the order is already clear when heard.
     /// </summary>
-    internal static string SpeechText(HelpTopic topic)
+    public static string SpeechText(HelpTopic topic)
     {
-        var parts = new List<string> { topic.Title, topic.Summary };
-        foreach (var step in topic.Steps)
+        var sb = new System.Text.StringBuilder();
+        foreach (var part in new[] { topic.Title, topic.Summary }.Concat(topic.Steps))
         {
-            var text = new string(step.Where(ch => ch < '\u2460' || ch > '\u2473').ToArray()).Trim();
-            if (text.Length > 0) parts.Add(text);
+            var text = new string(part.Where(ch => ch < '\u2460' || ch > '\u2473').ToArray()).Trim();
+            if (text.Length == 0) continue;
+            sb.Append(text);
+            // A sentence already ending in a stop or question mark gets no second one.
+            if ("。！？!?".IndexOf(text[^1]) < 0) sb.Append('。');
         }
-        return string.Join("。", parts.Where(p => !string.IsNullOrWhiteSpace(p)));
+        return sb.ToString();
     }
 
     private CancellationTokenSource RestartSpeech()

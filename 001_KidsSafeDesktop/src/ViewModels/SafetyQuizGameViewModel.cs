@@ -181,7 +181,11 @@ public class SafetyQuizGameViewModel : BaseViewModel
     {
         var text = _current.Question;
         if (Options.Count > 0)
-            text += "。" + string.Join("；", Options.Select(o => o.Text));
+        {
+            // A question already ending in a mark gets no extra stop before the options.
+            if (text.Length > 0 && "。？！?!".IndexOf(text[^1]) < 0) text += "。";
+            text += string.Join("；", Options.Select(o => o.Text));
+        }
         _ = Tts.SpeakAsync(text, "zh");
     }
 
