@@ -109,7 +109,7 @@ public static class OralGenerator
         {
             MathGrade.Grade1 => new List<Kind>
             {
-                K("加法(不进位)", Add20), K("加法", Add100NC), K("减法", Sub20), K("减法(不借位)", Sub100NB),
+                K("加法", Add20), K("加法(不进位)", Add100NC), K("减法", Sub20), K("减法(不借位)", Sub100NB),
             },
             MathGrade.Grade2 => new List<Kind>
             {

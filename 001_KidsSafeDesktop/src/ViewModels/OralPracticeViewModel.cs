@@ -35,8 +35,8 @@ namespace KidsSafeDesktop.ViewModels
         public string UserInput { get => _userInput; set => SetProperty(ref _userInput, value); }
         public string ProgressText { get => _progressText; set => SetProperty(ref _progressText, value); }
         public string ScoreText { get => _scoreText; set => SetProperty(ref _scoreText, value); }
-        public bool IsCorrect { get => _isCorrect; set => SetProperty(ref _isCorrect, value); }
-        public bool IsWrong { get => _isWrong; set => SetProperty(ref _isWrong, value); }
+        public bool IsCorrect { get => _isCorrect; set { if (SetProperty(ref _isCorrect, value)) OnPropertyChanged(nameof(HasFeedback)); } }
+        public bool IsWrong { get => _isWrong; set { if (SetProperty(ref _isWrong, value)) OnPropertyChanged(nameof(HasFeedback)); } }
         public string Feedback { get => _feedback; set => SetProperty(ref _feedback, value); }
         public bool ShowAnswer { get => _showAnswer; set => SetProperty(ref _showAnswer, value); }
         public string CorrectAnswerText { get => _correctAnswerText; set => SetProperty(ref _correctAnswerText, value); }
@@ -142,7 +142,7 @@ namespace KidsSafeDesktop.ViewModels
             {
                 // Digits and dots accumulate into one number token that is flushed at the next
                 // non-numeric character and at the end.
-                if (char.IsDigit(c) || c == '.') { num.Append(c); continue; }
+                if (char.IsDigit(c) || c == '.') { num.Append(c); prev = c; continue; }
                 FlushNum();
                 switch (c)
                 {
@@ -171,9 +171,9 @@ namespace KidsSafeDesktop.ViewModels
                     case '>': sb.Append("大于"); break;
                     default: sb.Append(c); break;
                 }
-                // prev is updated only for non-numeric characters, but EndsOperand accepts digits,
-                // so a minus after a number is still read as subtraction.
-                prev = c;
+                // Spaces are skipped, so a minus after a number (digits set prev above) is still
+                // read as subtraction.
+                if (c != ' ') prev = c;
             }
             FlushNum();
 
