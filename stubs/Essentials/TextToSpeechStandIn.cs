@@ -1,7 +1,8 @@
 // Stand-in for MAUI Essentials' TextToSpeech on Windows. There is no voice here: it prints what
 // is spoken and finishes after a time proportional to the text (KIDSSAFE_TTS_MS_PER_CHAR ms per
 // character at rate 1, default 150), one utterance at a time like the real engine; cancelling the
-// token ends it early. The installed voices are a zh-CN and an en-US one.
+// token ends it early. The installed voices are a zh-CN and an en-US one, or none when
+// KIDSSAFE_TTS_VOICES is "none" (a Windows without speech packs).
 using System.Globalization;
 using System.Reflection;
 
@@ -10,6 +11,7 @@ namespace KidsSafeDesktop.Stubs;
 internal sealed class TextToSpeechStandIn : ITextToSpeech
 {
     private static double _msPerChar = 150;
+    private static bool _noVoices;
 
     private readonly SemaphoreSlim _speaking = new(1, 1);
     private readonly Locale[] _locales =
@@ -19,11 +21,14 @@ internal sealed class TextToSpeechStandIn : ITextToSpeech
     ];
 
     /// <summary>Re-read on each EssentialsStandIns.Install().</summary>
-    internal static void ReadPace() =>
+    internal static void ReadPace()
+    {
         _msPerChar = double.TryParse(Environment.GetEnvironmentVariable("KIDSSAFE_TTS_MS_PER_CHAR"),
             NumberStyles.Float, CultureInfo.InvariantCulture, out var ms) && ms >= 0 ? ms : 150;
+        _noVoices = Environment.GetEnvironmentVariable("KIDSSAFE_TTS_VOICES") == "none";
+    }
 
-    public Task<IEnumerable<Locale>> GetLocalesAsync() => Task.FromResult<IEnumerable<Locale>>(_locales);
+    public Task<IEnumerable<Locale>> GetLocalesAsync() => Task.FromResult<IEnumerable<Locale>>(_noVoices ? [] : _locales);
 
     public async Task SpeakAsync(string text, SpeechOptions? options = null, CancellationToken cancelToken = default)
     {

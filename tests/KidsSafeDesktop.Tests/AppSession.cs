@@ -22,6 +22,9 @@ public sealed class AppSession : IDisposable
         Directory.CreateDirectory(DataDir);
         Environment.SetEnvironmentVariable("KIDSSAFE_DATA", DataDir);
         Environment.SetEnvironmentVariable("KIDSSAFE_TTS_MS_PER_CHAR", "2");
+        // No public weather host from a test: unless a test's server is set, a closed loopback port.
+        if (Environment.GetEnvironmentVariable("KIDSSAFE_WEATHER_URL") == null)
+            Environment.SetEnvironmentVariable("KIDSSAFE_WEATHER_URL", "http://127.0.0.1:9");
         Driver = new HostDriver(TextWriter.Null);
         Driver.Launch();
     }

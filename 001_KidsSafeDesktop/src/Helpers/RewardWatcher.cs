@@ -27,17 +27,19 @@ public static partial class RewardWatcher
 
         public void OnPropertyChanged(object? sender, PropertyChangedEventArgs e)
         {
-            if (_shown)
-            {
-                return;
-            }
-
             if (e.PropertyName != "Finished" && e.PropertyName != "GameOver")
             {
                 return;
             }
 
             if (!ReadBool(sender, e.PropertyName))
+            {
+                // 新的一局开始了（游戏自己的「再玩一次」），这一局结束时再弹结果页
+                _shown = false;
+                return;
+            }
+
+            if (_shown)
             {
                 return;
             }

@@ -149,11 +149,10 @@ public static class OralGenerator
     private static (string, int, int?) Sub20() { int a = RInt(2, 20); int b = RInt(1, a); return ($"{a} - {b} = ?", a - b, null); }
     private static (string, int, int?) Sub100NB()
     {
-        // Tens a >= c, and when tens are equal the ones satisfy b >= d, so no borrow occurs and
-        // the result is never negative.
+        // Tens a >= c and ones b >= d, so no borrow occurs and the result is never negative.
         int a = RInt(1, 9), b = RInt(0, 9);
         int c = RInt(0, a);
-        int d = c < a ? RInt(0, 9) : RInt(0, b);
+        int d = RInt(0, b);
         int x = 10 * a + b, y = 10 * c + d;
         return ($"{x} - {y} = ?", x - y, null);
     }

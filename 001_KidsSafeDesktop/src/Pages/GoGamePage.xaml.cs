@@ -276,6 +276,11 @@ public partial class GoGamePage : ContentPage
         // by the reward's replay callback.
         if (_rewarded) return;
         _rewarded = true;
+        ServiceProvider.Get<ILeaderboardService>().Record(new ScoreEntry
+        {
+            Game = GameType.Go, Difficulty = _difficulty, Score = black, MaxScore = GoEngine.Size * GoEngine.Size,
+            Date = DateTime.Now, Player = ServiceProvider.Get<ISettingsService>().Current.Nickname
+        });
 
         // 等一会儿，孩子先看看结果（几手棋、多围了几子）。
         await Task.Delay(900);

@@ -20,6 +20,8 @@ public partial class ParentDashboardPage : ContentPage
 
         _vm = new ParentDashboardViewModel();
         BindingContext = _vm;
+        // Return to child desktop once a save has gone through.
+        _vm.Saved += async (_, _) => await Navigation.PopToRootAsync();
     }
 
     // ---------------- Brand / system ----------------
@@ -119,11 +121,9 @@ public partial class ParentDashboardPage : ContentPage
 
     private async void OnSave(object sender, EventArgs e)
     {
-        // Save completes before navigating, so the child desktop at the root comes back with the
-        // saved settings.
+        // Save completes before navigating (Saved), so the child desktop at the root comes back
+        // with the saved settings; a refused save (a PIN under 4 digits) stays here with its message.
         await _vm.SaveAsync();
-        // Return to child desktop
-        await Navigation.PopToRootAsync();
     }
 
     private async void OnBackHome(object sender, EventArgs e)

@@ -28,12 +28,10 @@ public partial class ParentGatePage : ContentPage
         }
     }
 
-    private async void OnSubmit(object? sender, EventArgs e)
+    private void OnSubmit(object? sender, EventArgs e)
     {
-        if (_vm.TrySubmit())
-        {
-            await NavigateToDashboard();
-        }
+        // A right PIN raises Success, whose handler opens the dashboard (once).
+        _vm.TrySubmit();
     }
 
     private async void OnBackToHome(object? sender, EventArgs e)

@@ -247,7 +247,14 @@ public partial class RewardResultPage : ContentPage
     private async void OnBackToHub(object? sender, EventArgs e)
     {
         // 回到小游戏首页：把中间所有页面都弹掉
-        while (Navigation.NavigationStack.Count > 2)
+        // A popped page no longer sees the stack, so the pages under this one are removed first
+        // and this page is popped last.
+        var stack = Navigation.NavigationStack;
+        for (int i = stack.Count - 2; i >= 2; i--)
+        {
+            Navigation.RemovePage(stack[i]);
+        }
+        if (Navigation.NavigationStack.Count > 2)
         {
             await Navigation.PopAsync(false);
         }

@@ -89,7 +89,13 @@ public class ScreenTimeService : IScreenTimeService
         {
             IsLockedOut = true;
             PersistUsed();
-            LimitReached?.Invoke(this, EventArgs.Empty);
+            // 计时器跳在线程池上；锁屏要推页面，事件回到 UI 线程再发。
+            MainThread.BeginInvokeOnMainThread(() => LimitReached?.Invoke(this, EventArgs.Empty));
+        }
+        else if (IsLockedOut && (limitSeconds <= 0 || usedSeconds < limitSeconds))
+        {
+            // 家长加了时间（或取消了时限）：解除锁定，再用完时重新触发。
+            IsLockedOut = false;
         }
     }
 

@@ -61,9 +61,10 @@ public class AccountPageViewModel : BaseViewModel
         {
             if (SetProperty(ref _mode, value))
             {
-                // ModeText is computed from Mode, so its change must be raised here or bindings
-                // keep the old text.
+                // ModeText and IsOffline are computed from Mode, so their changes must be raised here
+                // or bindings keep the old text and the old connect/disconnect card.
                 OnPropertyChanged(nameof(ModeText));
+                OnPropertyChanged(nameof(IsOffline));
             }
         }
     }
@@ -124,7 +125,7 @@ public class AccountPageViewModel : BaseViewModel
     }
 
     /// <summary>
-    /// Unlike ModeText, no change notification is raised for this when Mode changes.
+    /// Like ModeText, its change is raised from the Mode setter.
     /// </summary>
     public bool IsOffline => Mode == AccountMode.Offline;
 

@@ -63,10 +63,10 @@ public class EncyclopediaQuizViewModel : BaseViewModel
     public string ScoreText { get => _scoreText; set => SetProperty(ref _scoreText, value); }
 
     /// <summary>答对状态。</summary>
-    public bool IsCorrect { get => _isCorrect; set => SetProperty(ref _isCorrect, value); }
+    public bool IsCorrect { get => _isCorrect; set { if (SetProperty(ref _isCorrect, value)) OnPropertyChanged(nameof(HasFeedback)); } }
 
     /// <summary>答错状态。</summary>
-    public bool IsWrong { get => _isWrong; set => SetProperty(ref _isWrong, value); }
+    public bool IsWrong { get => _isWrong; set { if (SetProperty(ref _isWrong, value)) OnPropertyChanged(nameof(HasFeedback)); } }
 
     /// <summary>反馈文本。</summary>
     public string FeedbackText { get => _feedbackText; set => SetProperty(ref _feedbackText, value); }

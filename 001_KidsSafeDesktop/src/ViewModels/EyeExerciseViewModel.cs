@@ -46,7 +46,7 @@ public class EyeExerciseViewModel : BaseViewModel
     public bool IsFinished
     {
         get => _finished;
-        private set => SetProperty(ref _finished, value);
+        private set { if (SetProperty(ref _finished, value)) OnPropertyChanged(nameof(NotFinished)); }
     }
 
     public bool NotFinished => !_finished;
@@ -80,6 +80,7 @@ public class EyeExerciseViewModel : BaseViewModel
         OnPropertyChanged(nameof(StepEmoji));
         OnPropertyChanged(nameof(StepInstruction));
         OnPropertyChanged(nameof(StepIndex));
+        OnPropertyChanged(nameof(StepLabel));
         OnPropertyChanged(nameof(TimeText));
         OnPropertyChanged(nameof(Progress));
 

@@ -34,10 +34,10 @@ public class FindColorGameViewModel : BaseViewModel
     public string DifficultyLabel { get => _difficultyLabel; set => SetProperty(ref _difficultyLabel, value); }
 
     private bool _isCorrect;
-    public bool IsCorrect { get => _isCorrect; set => SetProperty(ref _isCorrect, value); }
+    public bool IsCorrect { get => _isCorrect; set { if (SetProperty(ref _isCorrect, value)) OnPropertyChanged(nameof(HasFeedback)); } }
 
     private bool _isWrong;
-    public bool IsWrong { get => _isWrong; set => SetProperty(ref _isWrong, value); }
+    public bool IsWrong { get => _isWrong; set { if (SetProperty(ref _isWrong, value)) OnPropertyChanged(nameof(HasFeedback)); } }
 
     private string _feedbackText = string.Empty;
     public string FeedbackText { get => _feedbackText; set => SetProperty(ref _feedbackText, value); }

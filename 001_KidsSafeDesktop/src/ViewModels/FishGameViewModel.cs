@@ -162,6 +162,7 @@ public class FishGameViewModel : BaseViewModel
         ResultText = isNewRecord
             ? $"🎉 新纪录！你一共吃了 {_score} 条小鱼！"
             : $"你被大鲨鱼吃掉啦～这次吃了 {_score} 条小鱼，再来一次？";
+        OnPropertyChanged(nameof(ResultText));
     }
 
     private void SpawnFish()

@@ -61,13 +61,13 @@ public class HappyLiteracyViewModel : BaseViewModel
     public bool IsCorrect
     {
         get => _isCorrect;
-        set => SetProperty(ref _isCorrect, value);
+        set { if (SetProperty(ref _isCorrect, value)) OnPropertyChanged(nameof(HasFeedback)); }
     }
 
     public bool IsWrong
     {
         get => _isWrong;
-        set => SetProperty(ref _isWrong, value);
+        set { if (SetProperty(ref _isWrong, value)) OnPropertyChanged(nameof(HasFeedback)); }
     }
 
     public string FeedbackText
@@ -76,9 +76,6 @@ public class HappyLiteracyViewModel : BaseViewModel
         set => SetProperty(ref _feedbackText, value);
     }
 
-    /// <summary>
-    /// Not raised on change; bindings relying on it must be refreshed by other notifications.
-    /// </summary>
     public bool HasFeedback => IsCorrect || IsWrong;
 
     public bool Finished

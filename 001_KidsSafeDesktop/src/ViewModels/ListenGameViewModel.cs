@@ -40,9 +40,9 @@ public class ListenGameViewModel : BaseViewModel
     private string _scoreText = "⭐ 0";
     public string ScoreText { get => _scoreText; set => SetProperty(ref _scoreText, value); }
     private bool _isCorrect;
-    public bool IsCorrect { get => _isCorrect; set => SetProperty(ref _isCorrect, value); }
+    public bool IsCorrect { get => _isCorrect; set { if (SetProperty(ref _isCorrect, value)) OnPropertyChanged(nameof(HasFeedback)); } }
     private bool _isWrong;
-    public bool IsWrong { get => _isWrong; set => SetProperty(ref _isWrong, value); }
+    public bool IsWrong { get => _isWrong; set { if (SetProperty(ref _isWrong, value)) OnPropertyChanged(nameof(HasFeedback)); } }
     private string _difficultyLabel = "中等";
     
     private string _feedbackText = string.Empty;

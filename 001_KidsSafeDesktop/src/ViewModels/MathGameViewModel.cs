@@ -40,13 +40,12 @@ namespace KidsSafeDesktop.ViewModels
         public string Category { get => _category; set => SetProperty(ref _category, value); }
         public string ProgressText { get => _progressText; set => SetProperty(ref _progressText, value); }
         /// <summary>
-        /// HasFeedback is computed from IsCorrect and IsWrong, but their setters raise no change
-        /// notice for it, so a binding to HasFeedback only sees its value at the time it first
-        /// reads it.
+        /// HasFeedback is computed from IsCorrect and IsWrong, so their setters raise its change
+        /// notice too.
         /// </summary>
         public string ScoreText { get => _scoreText; set => SetProperty(ref _scoreText, value); }
-        public bool IsCorrect { get => _isCorrect; set => SetProperty(ref _isCorrect, value); }
-        public bool IsWrong { get => _isWrong; set => SetProperty(ref _isWrong, value); }
+        public bool IsCorrect { get => _isCorrect; set { if (SetProperty(ref _isCorrect, value)) OnPropertyChanged(nameof(HasFeedback)); } }
+        public bool IsWrong { get => _isWrong; set { if (SetProperty(ref _isWrong, value)) OnPropertyChanged(nameof(HasFeedback)); } }
         public string FeedbackText { get => _feedbackText; set => SetProperty(ref _feedbackText, value); }
         public string ExplainText { get => _explainText; set => SetProperty(ref _explainText, value); }
         public bool HasFeedback => IsCorrect || IsWrong;

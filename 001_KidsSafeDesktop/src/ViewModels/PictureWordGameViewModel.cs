@@ -88,13 +88,13 @@ public class PictureWordGameViewModel : BaseViewModel
     public bool IsCorrect
     {
         get => _isCorrect;
-        set => SetProperty(ref _isCorrect, value);
+        set { if (SetProperty(ref _isCorrect, value)) OnPropertyChanged(nameof(HasFeedback)); }
     }
 
     public bool IsWrong
     {
         get => _isWrong;
-        set => SetProperty(ref _isWrong, value);
+        set { if (SetProperty(ref _isWrong, value)) OnPropertyChanged(nameof(HasFeedback)); }
     }
 
     public string FeedbackText

@@ -33,10 +33,10 @@ public class TypingGameViewModel : BaseViewModel
     public string ScoreText { get => _scoreText; set => SetProperty(ref _scoreText, value); }
 
     bool _isCorrect;
-    public bool IsCorrect { get => _isCorrect; set => SetProperty(ref _isCorrect, value); }
+    public bool IsCorrect { get => _isCorrect; set { if (SetProperty(ref _isCorrect, value)) OnPropertyChanged(nameof(HasFeedback)); } }
 
     bool _isWrong;
-    public bool IsWrong { get => _isWrong; set => SetProperty(ref _isWrong, value); }
+    public bool IsWrong { get => _isWrong; set { if (SetProperty(ref _isWrong, value)) OnPropertyChanged(nameof(HasFeedback)); } }
 
     string _feedbackText = string.Empty;
     public string FeedbackText { get => _feedbackText; set => SetProperty(ref _feedbackText, value); }
@@ -150,6 +150,11 @@ public class TypingGameViewModel : BaseViewModel
         {
             Finished = true;
             var total = _deck.Count;
+            ServiceProvider.Get<ILeaderboardService>().Record(new ScoreEntry
+            {
+                Game = GameType.Typing, Difficulty = _difficulty, Score = _score, MaxScore = total,
+                Date = DateTime.Now, Player = ServiceProvider.Get<ISettingsService>().Current.Nickname
+            });
             TotalText = $"共 {total} 个单词，打对 {_score} 个";
             // Full marks only when every dealt word was typed right, e.g. 5 of 5.
             ResultText = _score == total ? "🎉 全部打对啦！打字小高手！" : $"你打对了 {_score} 个单词，继续练习会更棒！";
