@@ -113,8 +113,8 @@ public class CareTests
         Assert.Fail("the level was not cleared:\n" + s.Screen);
     }
 
-    /// <summary>A local page in a web view: extracted, loaded, back to the top, external links handed on, retry after a failure.</summary>
-    private static void WebDocument(string tile, string page, string folder, string title)
+    /// <summary>A local page in a web view: extracted, loaded, back to the top, external links handed on, retry after a failure, reload.</summary>
+    private static void WebDocument(string tile, string page, string folder, string title, Action<AppSession>? more = null)
     {
         using var s = Care(tile, page);
         Assert.True(Shows(s, $"«{title}»"), s.Screen);
@@ -123,10 +123,14 @@ public class CareTests
         var web = s.Find("(web)");
         Assert.Contains("[Browser] open https://example.org/", Printed(s, () => s.Do(web + " = https://example.org/")));
         Assert.Contains($"{folder}/index.html «{title}»", s.Screen);
-        s.Do(web + " = file:///nonexistent/page.html");
-        Assert.Contains("系统网页组件返回了 Failure", s.Screen);
-        s.Do("再试一次");
-        Assert.True(Shows(s, $"{folder}/index.html «{title}»"), s.Screen);
+        foreach (var again in s.Screen.Contains("[刷新]") ? ["再试一次", "刷新"] : new[] { "再试一次" })
+        {
+            s.Do(s.Find("(web)") + " = file:///nonexistent/page.html");
+            Assert.Contains("系统网页组件返回了 Failure", s.Screen);
+            s.Do(again);
+            Assert.True(Shows(s, $"{folder}/index.html «{title}»"), s.Screen);
+        }
+        more?.Invoke(s);
     }
 
     // ---------------------------------------------------------------- 关爱中心
@@ -245,12 +249,9 @@ public class CareTests
     public void ChildPsychShowsTheLocalPage() => WebDocument("儿童心理学", "ChildPsychPage", "childpsych", "儿童心理学");
 
     [Fact]
-    public void DepressionShowsTheLocalPageAndDialsItsHotlines()
-    {
-        WebDocument("抑郁症专区", "DepressionPage", "depression", "抑郁症专区");
-        using var s = Care("抑郁症专区", "DepressionPage");
-        Assert.Contains("[Launcher] open tel:12356", Printed(s, () => s.Do(s.Find("(web)") + " = tel:12356")));
-    }
+    public void DepressionShowsTheLocalPageAndDialsItsHotlines() =>
+        WebDocument("抑郁症专区", "DepressionPage", "depression", "抑郁症专区",
+            s => Assert.Contains("[Launcher] open tel:12356", Printed(s, () => s.Do(s.Find("(web)") + " = tel:12356"))));
 
     [Fact]
     public void Edu36ShowsTheLocalPage() => WebDocument("36 计", "Edu36Page", "edu36", "教育 36 计");

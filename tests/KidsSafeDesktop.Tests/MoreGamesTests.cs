@@ -89,6 +89,10 @@ public class MoreGamesTests
         PlayRight(s, () => vm.Finished, () => vm.Options.First(o => o.IsAnswer).Text, "➡️ 下一题");
         var e = Ended(s, GameType.EncyclopediaQuiz);
         Assert.Equal(e.MaxScore, e.Score);
+        s.Do("🔁 再来一局"); // the reward page's replay deals a new round onto the page's own buttons
+        s.Expect("EncyclopediaQuizGamePage");
+        Choose(s, () => vm.Options.First(o => o.IsAnswer).Text);
+        Assert.Equal(("⭐ 1", "第 1 / 8 题"), s.OnUi(() => (vm.ScoreText, vm.ProgressText)));
     }
 
     [Fact]
@@ -291,10 +295,11 @@ public class MoreGamesTests
         {
             s.Do("💡 提示");
             var hinted = s.OnUi(() => vm.Tiles.Where(t => !t.Removed).Select((t, n) => (t.Hint, n)).Where(p => p.Hint).Select(p => p.n).ToList());
+            if (hinted.Count == 0) s.Do("🔀 洗牌"); // what a child does when no pair links
             var tiles = s.Numbers("(tap)");
             foreach (var n in hinted) s.Do(tiles[n]);
         }
-        Assert.True(s.Screen.Contains("全部连光啦"), s.Screen + s.OnUi(() => string.Join(",", vm.Tiles.Select(t => $"{t.TypeId}{(t.Removed ? "x" : "")}{(t.Hint ? "h" : "")}{(t.Selected ? "s" : "")}"))));
+        Assert.Contains("全部连光啦", s.Screen);
         Assert.Equal(8, Ended(s, GameType.LinkMatch).Score);
     }
 }

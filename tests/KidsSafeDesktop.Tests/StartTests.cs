@@ -272,29 +272,35 @@ public class StartTests
     }
 
     [Fact]
-    public void UsedUpDayLocksUntilTheParentAddsTime()
+    public void UsedUpDayLocksEvenAfterARestartUntilTheParentAddsTime()
     {
         using var s = AppSession.AtHome();
         s.OnUi(() =>
         {
-            ServiceProvider.Get<ISettingsService>().Current.DailyLimitMinutes = 1;
+            var settings = ServiceProvider.Get<ISettingsService>();
+            settings.Current.DailyLimitMinutes = 1;
+            settings.SaveAsync().Wait();
             Microsoft.Maui.Storage.Preferences.Default.Set("kids_used_" + DateTime.Now.ToString("yyyyMMdd"), 58.0);
             return 0;
         });
         s.Expect("LockoutPage");
         s.Do("back");
         s.Expect("LockoutPage");
-        s.Do("家长进入");
-        s.Expect("ParentGatePage");
-        s.Do(s.Find("(entry)") + " = " + AppSession.Pin);
-        s.Do("进入");
-        s.Expect("ParentDashboardPage");
-        s.Do(s.Find("(stepper)") + " = 30");
-        s.Do("保存设置");
-        s.Expect("HomePage");
-        Assert.True(s.Driver.WaitUntil(() => !ServiceProvider.Get<IScreenTimeService>().IsLockedOut, TimeSpan.FromSeconds(3)));
-        Tile(s, "学习天地");
-        s.Expect("LearnWorldPage");
+        s.Driver.Shutdown();
+        Relaunch(s, again =>
+        {
+            again.Expect("LockoutPage", 10);
+            again.Do("家长进入");
+            again.Expect("ParentGatePage");
+            again.Do(again.Find("(entry)") + " = " + AppSession.Pin);
+            again.Do("进入");
+            again.Expect("ParentDashboardPage");
+            again.Do(again.Find("(stepper)") + " = 30");
+            again.Do("保存设置");
+            again.Expect("HomePage");
+            Tile(again, "学习天地");
+            again.Expect("LearnWorldPage");
+        });
     }
 
     [Fact]

@@ -132,9 +132,7 @@ public static class StoryCardExporter
     {
         try
         {
-            // Where the platform cannot capture a single view (MAUI's capture gives null), the
-            // screen is captured instead; it shows the card as laid out on the page.
-            var shot = await card.CaptureAsync() ?? await Screenshot.Default.CaptureAsync();
+            var shot = await card.CaptureAsync();
             var dir = Path.Combine(FileSystem.CacheDirectory, "story_cards");
             Directory.CreateDirectory(dir);
             var file = Path.Combine(dir, $"{SafeName(title)}-{DateTime.Now:yyyyMMdd-HHmmss}.png");

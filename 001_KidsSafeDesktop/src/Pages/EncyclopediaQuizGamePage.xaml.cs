@@ -17,6 +17,8 @@ public partial class EncyclopediaQuizGamePage : ContentPage
         BindingContext = _vm;
         _vm.Start();
         BuildOptionButtons();
+        // A round restarted from outside (the reward page's replay) brings new options too.
+        _vm.Options.CollectionChanged += (_, _) => LoadOptionsUI();
     }
 
     private void BuildOptionButtons()

@@ -56,6 +56,8 @@ public partial class HomePage : ContentPage
         // 全局时间限制：到点立刻锁屏，不是下次回桌面才知道。
         // 只挂在桌面页上，离开时随即卸载。
         ServiceProvider.Get<IScreenTimeService>().LimitReached += OnLimitReached;
+        // 启动前就已用完（事件在启动页时已发过）：进来就锁。
+        if (ServiceProvider.Get<IScreenTimeService>().IsLockedOut) OnLimitReached(this, EventArgs.Empty);
         // Remaining time is recomputed on every return to the desktop, after the limit handler is
         // attached.
         _vm.UpdateRemaining();

@@ -97,6 +97,8 @@ public class LinkMatchGameViewModel : BaseViewModel
         _busy = false;
         _removedPairs = 0;
         Finished = false;
+        // A dealt board with no linkable pair is reshuffled at once, as after a removal.
+        if (!AnyMoveExists()) Shuffle();
         UpdateProgress();
     }
 

@@ -517,6 +517,11 @@ public class ParentDashboardViewModel : BaseViewModel
 
         await _settings.SaveAsync();
 
+        // 新的每日时长当场生效：时长守护重新起算（已用时间先存下），回到桌面时锁定状态已是新的。
+        var time = ServiceProvider.Get<IScreenTimeService>();
+        time.Stop();
+        time.Start();
+
         // 保存后刷新一次防蓝光滤镜。
         EyeCare.Refresh();
 
