@@ -796,7 +796,14 @@ public sealed class HostDriver : IDisposable
                 return ParseSwitch(value) is { } ticked ? Set(() => check.IsChecked = ticked) : "say on or off";
             case Slider or Stepper:
                 if (!double.TryParse(value, NumberStyles.Float, CultureInfo.InvariantCulture, out var number)) return "give a number";
-                if (v is Slider slider) slider.Value = number; else ((Stepper)v).Value = number;
+                if (v is Slider slider)
+                {
+                    // A drag from the old value to the new one, as the platform's slider reports it.
+                    ((ISlider)slider).DragStarted();
+                    slider.Value = number;
+                    ((ISlider)slider).DragCompleted();
+                }
+                else ((Stepper)v).Value = number;
                 return "";
             case Picker picker:
                 var p = (IPicker)picker;

@@ -37,6 +37,7 @@ public class GamesTests
     {
         s.Expect("RewardResultPage");
         Assert.Contains("本局结束", s.Screen);
+        Assert.Empty(s.Driver.Errors);
         return Assert.Single(s.Get<ILeaderboardService>().GetTop(game));
     }
 
@@ -332,6 +333,7 @@ public class GamesTests
         s.Expect("PlaylandPage");
         var file = Path.Combine(s.DataDir, "playland", "pages", "gomoku.html");
         Assert.True(File.Exists(file));
+        Assert.Equal(15, Directory.GetFiles(Path.GetDirectoryName(file)!, "*.html").Length);
         Assert.Contains($"(web) {new Uri(file).AbsoluteUri} «欢乐五子棋»", s.Screen);
         var loads = 0;
         s.Driver.OnUi(() => s.Driver.CurrentPage!.FindByName<WebView>("GameView").Navigated += (_, _) => loads++);

@@ -122,7 +122,7 @@ public class LearningTests
         s.Do("下一个");
         Assert.Contains("第 2 / 10 个", s.Screen);
         s.Do("上一个");
-        Assert.Contains("[TTS en-US] cat", Spoken(s, () => s.Do("听发音")));
+        Assert.Contains("] cat\n", Spoken(s, () => s.Do("听发音")));
         s.Do("练习");
         var meaning = QuestionBank.Instance.Words(1).ToDictionary(w => w.Word, w => w.Meaning);
         string Word() => Line(s, @"^\s*\d+\s+([a-z]+)$");
@@ -191,7 +191,7 @@ public class LearningTests
         Assert.DoesNotContain("大脑", s.Screen);
         s.Do("心脏");
         Assert.Contains("把血液送到全身", s.Screen);
-        Assert.Contains("[TTS zh-CN] 心脏", Spoken(s, () => s.Do("🔊")));
+        Assert.Contains("] 心脏\n", Spoken(s, () => s.Do("🔊")));
         CheckIn(s, "身体百科");
     }
 

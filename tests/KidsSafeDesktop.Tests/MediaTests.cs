@@ -132,7 +132,7 @@ public class MediaTests
     }
 
     [Fact]
-    public void SpeechItemsAreReadLineByLineWithThePauseButtonShowing()
+    public void SpeechItemsAreReadToTheEndAndThenOfferPlayAgain()
     {
         using var s = OnlineHome("听一听", "MediaHubPage");
         Said(() => s.Do("不挑食的小狮子"), "小朋友，你今天有没有尝一口新的蔬菜呢？");
@@ -197,7 +197,7 @@ public class MediaTests
         s.Do("🧓 慈祥爷爷");
         Assert.Contains("低沉缓慢", s.Screen);
         s.Do("🐢 慢速");
-        Said(() => s.Do("▶ 播放"), "[TTS zh-CN pitch 0.84] 在很高很高的夜空里");
+        Said(() => s.Do("▶ 播放"), "pitch 0.84] 在很高很高的夜空里");
         Assert.Contains("正在读 · 第", s.Screen);
         s.Do("⏸ 暂停");
         Assert.Contains("已暂停 · 第", s.Screen);

@@ -132,7 +132,9 @@ public static class StoryCardExporter
     {
         try
         {
-            var shot = await card.CaptureAsync();
+            // Where the platform cannot capture a single view (MAUI's capture gives null), the
+            // screen is captured instead; it shows the card as laid out on the page.
+            var shot = await card.CaptureAsync() ?? await Screenshot.Default.CaptureAsync();
             var dir = Path.Combine(FileSystem.CacheDirectory, "story_cards");
             Directory.CreateDirectory(dir);
             var file = Path.Combine(dir, $"{SafeName(title)}-{DateTime.Now:yyyyMMdd-HHmmss}.png");

@@ -36,7 +36,6 @@ public partial class AudioPlayerPage : ContentPage
         _item = item;
         _player = ServiceProvider.Get<IAudioPlayerService>();
 
-        _player.Ended += (_, _) => OnPlaybackEnded();
         BindableLayout.SetItemsSource(LineContainer, _lines);
 
         // 轮询播放进度
@@ -49,6 +48,9 @@ public partial class AudioPlayerPage : ContentPage
     protected override async void OnAppearing()
     {
         base.OnAppearing();
+        // The player is shared by every AudioPlayerPage: only the page on screen follows its end,
+        // so a page left behind does not move on to its own next item.
+        _player.Ended += OnPlayerEnded;
         // OnAppearing also runs when returning from HelpPage or another pushed page; the flag
         // makes the first item load and autoplay only once.
         if (_prepared) return;
@@ -60,6 +62,7 @@ public partial class AudioPlayerPage : ContentPage
     protected override void OnDisappearing()
     {
         base.OnDisappearing();
+        _player.Ended -= OnPlayerEnded;
         // Leaving the page stops audio and speech, so coming back from HelpPage leaves the item
         // stopped until play is pressed again.
         StopAll();
@@ -99,8 +102,10 @@ public partial class AudioPlayerPage : ContentPage
         });
 
         // 任务栏口 播放条：刷新标题 + 暂停态；点击即回本页
+        // The push goes through the window's navigation: this page's own is detached once it is
+        // popped, which is when the mini player offers it again.
         PlaybackHub.Set(item.Emoji, item.Title, false, () =>
-            Navigation.PushAsync(new AudioPlayerPage(_group, item)));
+            Application.Current?.Windows[0].Page?.Navigation.PushAsync(new AudioPlayerPage(_group, item)));
 
         if (isSpeech)
         {
@@ -156,12 +161,12 @@ public partial class AudioPlayerPage : ContentPage
 
     private async Task PlayAsync()
     {
+        // Set before reading starts: StartSpeechAsync returns only when the reading has ended.
+        SetPlaying(true);
         if (_item.Kind == KidsAudioKind.Speech)
             await StartSpeechAsync(_speechIndex);
         else
             _player.Play();
-
-        SetPlaying(true);
     }
 
     private void PauseAll()
@@ -280,6 +285,8 @@ public partial class AudioPlayerPage : ContentPage
             DurationLabel.Text = FormatTime(total);
         });
     }
+
+    private void OnPlayerEnded(object? sender, EventArgs e) => OnPlaybackEnded();
 
     private void OnPlaybackEnded()
     {

@@ -31,6 +31,8 @@ public partial class MediaHubPage : ContentPage
         // The handler is attached on every appearance and removed in OnDisappearing, so it is
         // attached only once while the page is shown.
         PlaybackHub.StateChanged += OnPlaybackStateChanged;
+        // The player page may have changed the hub while this page was covered.
+        RefreshMiniPlayer();
         // Content loads only the first time; later appearances reuse the groups already held by
         // the view model.
         if (_vm.AudioGroups.Count == 0)

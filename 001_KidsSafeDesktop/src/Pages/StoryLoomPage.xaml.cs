@@ -55,6 +55,7 @@ public partial class StoryLoomPage : ContentPage
         base.OnAppearing();
         UpdateStars();
         UpdateAiStatus();
+        RenderLibrary();
     }
 
     protected override void OnDisappearing()
@@ -631,9 +632,9 @@ public partial class StoryLoomPage : ContentPage
     async Task OpenStoryAsync(LoomSavedStory saved)
     {
         StopTts();
+        // PushAsync returns once the view page is shown; the library is re-rendered in OnAppearing
+        // on return, since the view page can delete the story.
         await Navigation.PushAsync(new StoryLoomViewPage(saved));
-        // The library is re-rendered after returning, since the view page can delete the story.
-        RenderLibrary();
     }
 
     // MARK: - 成长 tab
