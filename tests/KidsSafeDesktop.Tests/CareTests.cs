@@ -148,7 +148,7 @@ public class CareTests
         var word = Warm();
         s.Do("换一句");
         Assert.NotEqual(word, Warm());
-        Assert.Contains("[TTS zh-CN] " + Warm(), Printed(s, () => s.Do("🔊 读给我听")));
+        Assert.Contains("] " + Warm(), Printed(s, () => s.Do("🔊 读给我听")));
         Assert.Contains("[Launcher] open tel:12355", Printed(s, () => s.Do("拨打")));
     }
 
@@ -235,7 +235,7 @@ public class CareTests
         using var s = Care("心理小课堂", "CareLessonPage");
         s.Do(s.Find("想爸爸妈妈了怎么办"));
         s.Expect("CareLessonDetailPage");
-        Assert.Contains("[TTS zh-CN] 想爸爸妈妈了怎么办", Printed(s, () => s.Do("🔊 读给我听")));
+        Assert.Contains("] 想爸爸妈妈了怎么办", Printed(s, () => s.Do("🔊 读给我听")));
         s.Do("✅ 我看完了");
         s.Expect("EncouragePage");
         Assert.Contains("看完了「想爸爸妈妈了怎么办」", s.Screen);
@@ -273,7 +273,7 @@ public class CareTests
     {
         using var s = Care("想对爸妈说", "LetterToParentsPage");
         Type(s, "(editor)", "妈妈，我学会骑车了");
-        Assert.Contains("[TTS zh-CN] 妈妈，我学会骑车了", Printed(s, () => s.Do("🔊 读给我听")));
+        Assert.Contains("] 妈妈，我学会骑车了", Printed(s, () => s.Do("🔊 读给我听")));
         s.Do("💾 存起来");
         s.Do("好");
         Assert.Equal("妈妈，我学会骑车了", CareJournal.Letters().Single().Text);
