@@ -145,6 +145,8 @@ public class LearningTests
         s.Do("乘法口诀");
         s.Expect("MathRhymeDetailPage");
         Assert.Contains("九九八十一", s.Screen);
+        Assert.Contains("一一得一 ⏎ 二一得二  二二得四 ⏎ 三一得三  三二得六  三三得九 ⏎ 四一得四", s.Screen);   // 得 under ten
+        Assert.Contains("四三十二  四四十六", s.Screen);   // none from ten up
         Assert.Contains("9×9=81", s.Screen);
         s.Do("back");
         s.Expect("MathRhymesPage");

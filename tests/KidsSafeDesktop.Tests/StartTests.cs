@@ -194,6 +194,8 @@ public class StartTests
         s.OpenParentDashboard();
         s.Do(s.Find("(stepper)") + " = 45");
         s.Do(s.Find("(switch)") + " = on");   // 常开护眼
+        s.Do(s.Find("(slider)") + " = 0.5");   // 滤镜强度: the status line follows at once
+        Assert.Contains($"常开，{(int)Math.Round(EyeCareRules.ToOpacity(0.5) * 100)}% 遮罩", s.Screen);
         s.Do(s.Find("https://example.com") + " = kids.example.com");
         s.Do("添加");
         s.Do("清空排行榜");

@@ -27,8 +27,8 @@ public static class MathRhymeData
         return D[tens] + "十" + (ones == 0 ? "" : D[ones]);
     }
 
-    /// <summary>一句口诀（如 三四十二）。</summary>
-    private static string Phrase(int a, int b) => D[a] + D[b] + Prod(a * b);
+    /// <summary>一句口诀（如 三四十二；积小于十时加「得」，如 三一得三）。</summary>
+    private static string Phrase(int a, int b) => D[a] + D[b] + (a * b < 10 ? "得" : "") + Prod(a * b);
 
     /// <summary>
     /// Builds a full 9x9 product grid plus the traditional triangular verse form.

@@ -204,6 +204,7 @@ public class ParentDashboardViewModel : BaseViewModel
             {
                 _settings.Current.EyeCareIntensity = value;
                 OnPropertyChanged(nameof(EyeCareIntensityText));
+                OnPropertyChanged(nameof(EyeCareStatusText));
             }
         }
     }
