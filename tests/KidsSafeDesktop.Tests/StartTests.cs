@@ -67,6 +67,7 @@ public class StartTests
         s.Do(s.Find("(switch)") + " = off");
         s.Do("开始使用 🎉");
         s.Expect("HomePage");
+        Assert.Contains("(tap) 🦊\n", s.Screen);   // the chosen avatar, not the name's
         var saved = Saved();
         Assert.Equal((30, false, "小月亮", "🦊"), (saved.DailyLimitMinutes, saved.GamesEnabled, saved.Nickname, saved.AvatarEmoji));
         Assert.True(s.Get<ISettingsService>().VerifyPin("2468"));
@@ -263,12 +264,16 @@ public class StartTests
         s.Do("离线模式");
         s.Expect("AccountPage");
         Assert.Contains("当前：离线模式", s.Screen);
+        Assert.Contains("(entry) \"小星星\"", s.Screen);   // what onboarding saved
         s.Do("🐼");
-        s.Do(s.Find("(entry)") + " = 小红");
         s.Do("保存资料");
         Assert.Contains("资料已保存", s.Screen);
         s.Do("返回");
         s.Expect("HomePage");
+        Assert.Contains("小星星", s.Screen);
+        s.Do(s.Find("(tap) 🐼"));   // Home's rename keeps the avatar
+        s.Do("小红");
+        Assert.Contains("(tap) 🐼\n", s.Screen);
         Assert.Contains("小红", s.Screen);
         Assert.Equal(("小红", "🐼"), (Saved().Nickname, Saved().AvatarEmoji));
     }

@@ -13,7 +13,26 @@ public class AccountService : IAccountService
     readonly ISettingsService _settings;
     readonly IServerSyncService _sync;
 
-    public UserAccount Current { get; private set; } = new UserAccount();
+    /// <summary>Built from settings on every read: onboarding, the Home rename and the dashboard's
+    /// login write them directly.</summary>
+    public UserAccount Current
+    {
+        get
+        {
+            var s = _settings.Current;
+            // Remote mode needs the flag, an address and a token together; missing any one gives
+            // offline mode.
+            var remote = s.ServerEnabled && !string.IsNullOrWhiteSpace(s.ServerUrl) && !string.IsNullOrWhiteSpace(s.ServerToken);
+            return new UserAccount
+            {
+                Id = s.AccountId,
+                Name = string.IsNullOrWhiteSpace(s.Nickname) ? "小朋友" : s.Nickname,
+                AvatarEmoji = string.IsNullOrWhiteSpace(s.AvatarEmoji) ? "🐯" : s.AvatarEmoji,
+                Mode = remote ? AccountMode.Remote : AccountMode.Offline,
+                ServerUrl = s.ServerUrl
+            };
+        }
+    }
     public bool IsOffline => Current.Mode == AccountMode.Offline;
 
     public event EventHandler? Changed;
@@ -27,7 +46,7 @@ public class AccountService : IAccountService
     public async Task EnsureAccountAsync()
     {
         var s = _settings.Current;
-        // An ID is only created on first run; later calls just rebuild Current from settings.
+        // An ID is only created on first run; later calls just announce Current to listeners.
         if (string.IsNullOrEmpty(s.AccountId))
         {
             // The ID is the first 8 hex digits of a GUID without dashes.
@@ -65,7 +84,7 @@ public class AccountService : IAccountService
     {
         var s = _settings.Current;
         s.ServerEnabled = false;
-        // Clearing the token alone is enough for Hydrate to report offline mode.
+        // Clearing the token alone is enough for Current to report offline mode.
         s.ServerToken = string.Empty;
         await _settings.SaveAsync();
         Hydrate();
@@ -82,22 +101,7 @@ public class AccountService : IAccountService
         Hydrate();
     }
 
-    void Hydrate()
-    {
-        var s = _settings.Current;
-        // Remote mode needs the flag, an address and a token together; missing any one gives
-        // offline mode.
-        var remote = s.ServerEnabled && !string.IsNullOrWhiteSpace(s.ServerUrl) && !string.IsNullOrWhiteSpace(s.ServerToken);
-        Current = new UserAccount
-        {
-            Id = s.AccountId,
-            Name = string.IsNullOrWhiteSpace(s.Nickname) ? "小朋友" : s.Nickname,
-            AvatarEmoji = string.IsNullOrWhiteSpace(s.AvatarEmoji) ? "🐯" : s.AvatarEmoji,
-            Mode = remote ? AccountMode.Remote : AccountMode.Offline,
-            ServerUrl = s.ServerUrl
-        };
-        Changed?.Invoke(this, EventArgs.Empty);
-    }
+    void Hydrate() => Changed?.Invoke(this, EventArgs.Empty);
 
     static int StableHash(string s)
     {

@@ -166,6 +166,8 @@ public class AccountPageViewModel : BaseViewModel
             // stays for retry.
             ServerPin = string.Empty;
             Refresh();
+            // Logged in: the live channel brings later server changes, as after start-up's login.
+            ServiceProvider.Get<ILiveSyncService>().Start();
         }
         catch (Exception ex)
         {

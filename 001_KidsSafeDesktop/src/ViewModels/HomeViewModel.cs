@@ -15,7 +15,7 @@ public class HomeViewModel : BaseViewModel
     /// <summary>应用网格。</summary>
     public ObservableCollection<AppItem> Apps { get; } = new();
 
-    /// <summary>头像 emoji 的候选池——按昵称稳定 hash 取一个，同一个昵称每次看到的头像都一致。</summary>
+    /// <summary>头像 emoji 的候选池——没有保存头像时按昵称稳定 hash 取一个，同一个昵称每次看到的头像都一致。</summary>
     private static readonly string[] Avatars =
         { "🐯", "🐰", "🐻", "🐼", "🦁", "🐸", "🐥", "🐨", "🦊", "🐶", "🐱", "🐵" };
 
@@ -67,7 +67,7 @@ public class HomeViewModel : BaseViewModel
         set => SetProperty(ref _nickname, value);
     }
 
-    /// <summary>昵称旁的装饰性 emoji 头像，从候选池里 hash 出稳定一个。</summary>
+    /// <summary>昵称旁的 emoji 头像：用保存的头像（新手引导、账号页），没有时从候选池里 hash 出稳定一个。</summary>
     public string AvatarEmoji
     {
         get => _avatarEmoji;
@@ -234,15 +234,16 @@ public class HomeViewModel : BaseViewModel
     {
         // 昵称为空时显示"小朋友"兜底，避免问候语/头像出现空串
         var raw = ServiceProvider.Get<ISettingsService>().Current.Nickname;
+        var saved = ServiceProvider.Get<ISettingsService>().Current.AvatarEmoji;
         // Writes the field directly and raises Nickname itself below, after the avatar is set.
         _nickname = string.IsNullOrWhiteSpace(raw) ? "小朋友" : raw.Trim();
         // StableHash is non-negative, so the modulo index stays within 0..11.
-        AvatarEmoji = Avatars[StableHash(_nickname) % Avatars.Length];
+        AvatarEmoji = string.IsNullOrWhiteSpace(saved) ? Avatars[StableHash(_nickname) % Avatars.Length] : saved;
         OnPropertyChanged(nameof(Nickname));
         OnPropertyChanged(nameof(AvatarEmoji));
     }
 
-    /// <summary>允许家长在主页直接改昵称（超过 8 字就截断），保存后立刻刷新问候语与头像。</summary>
+    /// <summary>允许家长在主页直接改昵称（超过 8 字就截断），保存后立刻刷新问候语；保存过的头像不变。</summary>
     public async Task SetNicknameAsync(string raw)
     {
         var name = (raw ?? string.Empty).Trim();
@@ -252,8 +253,7 @@ public class HomeViewModel : BaseViewModel
         if (name.Length > 8) name = name.Substring(0, 8);
         ServiceProvider.Get<ISettingsService>().Current.Nickname = name;
         await ServiceProvider.Get<ISettingsService>().SaveAsync();
-        Nickname = name;
-        AvatarEmoji = Avatars[StableHash(name) % Avatars.Length];
+        LoadProfile();
         // Called to rebuild Greeting with the new name; the clock text is refreshed too.
         UpdateClock();
     }
