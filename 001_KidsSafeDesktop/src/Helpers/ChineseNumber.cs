@@ -32,9 +32,9 @@ public static class ChineseNumber
             int start = Math.Max(0, len - (g + 1) * 4);
             int end = len - g * 4;
             int val = int.Parse(digits.Substring(start, end - start));
-            // Groups are added from the lowest, but bigIdx counts from the highest so BIG gets the
-            // right suffix.
-            groups.Add((val, gCount - 1 - g));
+            // Groups are inserted at the front so they run from the highest, and bigIdx counts from
+            // the lowest so BIG gets the right suffix.
+            groups.Insert(0, (val, g));
         }
 
         var sb = new System.Text.StringBuilder();
