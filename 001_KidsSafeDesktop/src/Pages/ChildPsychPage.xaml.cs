@@ -96,6 +96,8 @@ public partial class ChildPsychPage : ContentPage
 
     private void OnNavigated(object? sender, WebNavigatedEventArgs e)
     {
+        if (e.Result == WebNavigationResult.Cancel)
+            return;
         if (e.Result == WebNavigationResult.Success)
         {
             _succeeded = true;

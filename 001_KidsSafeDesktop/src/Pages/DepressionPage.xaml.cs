@@ -106,6 +106,8 @@ public partial class DepressionPage : ContentPage
 
     private void OnNavigated(object? sender, WebNavigatedEventArgs e)
     {
+        if (e.Result == WebNavigationResult.Cancel)
+            return;
         if (e.Result != WebNavigationResult.Success)
         {
             // Uses the current token, so a failed navigation always replaces whatever is showing,

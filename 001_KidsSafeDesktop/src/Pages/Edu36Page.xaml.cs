@@ -107,6 +107,8 @@ public partial class Edu36Page : ContentPage
 
     private void OnNavigated(object? sender, WebNavigatedEventArgs e)
     {
+        if (e.Result == WebNavigationResult.Cancel)
+            return;
         if (e.Result != WebNavigationResult.Success)
         {
             // Uses the current token, so a failure is always shown against the latest load.

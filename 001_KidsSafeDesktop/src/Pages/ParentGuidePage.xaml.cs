@@ -133,6 +133,8 @@ public partial class ParentGuidePage : ContentPage
 
     private void OnNavigated(object? sender, WebNavigatedEventArgs e)
     {
+        if (e.Result == WebNavigationResult.Cancel)
+            return;
         if (e.Result != WebNavigationResult.Success)
         {
             // Uses the current token, so a failed navigation always shows the error even if it
