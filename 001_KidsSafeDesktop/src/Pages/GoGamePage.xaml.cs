@@ -44,6 +44,10 @@ public partial class GoGamePage : ContentPage
     {
         base.OnAppearing();
         _alive = true;
+        if (!_thinking && !_engine.Finished && _engine.Turn != StoneColor.Black)
+        {
+            _ = ComputerTurnAsync();
+        }
         _ = ShowRulesOnceAsync();
     }
 
@@ -138,9 +142,13 @@ public partial class GoGamePage : ContentPage
 
         // 停一下，让电脑「想一想」，孩子也能看清对手在做什么。
         await Task.Delay(_difficulty == GameDifficulty.Easy ? 560 : 430);
-        // The page may have been left during the delay. Stop here without playing, but note that
-        // _thinking stays true.
-        if (!_alive) return;
+        // The page may have been left during the delay. Stop here without playing and clear
+        // _thinking; OnAppearing starts the computer's turn again.
+        if (!_alive)
+        {
+            _thinking = false;
+            return;
+        }
 
         var move = GoAi.ChooseMove(_engine, _difficulty);
         if (move is (var row, var col))
