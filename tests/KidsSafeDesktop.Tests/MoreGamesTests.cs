@@ -240,6 +240,12 @@ public class MoreGamesTests
         s.Do("✨ 我想好了，开始");
         for (var i = 0; i < 6; i++) s.Do("不在 ❌");
         See(s, "六张卡片你都说「不在」");
+        s.Do("← 返回");
+        s.Expect("GamesHubPage");
+        s.Do("心灵感应魔法");
+        s.Do("✨ 我想好了，开始");
+        for (var i = 0; i < 6; i++) s.Do("不在 ❌");
+        See(s, "六张卡片你都说「不在」");
         s.Do("🔄 再试一次");
         s.Do("✨ 我想好了，开始");
         for (var i = 0; i < 6; i++)

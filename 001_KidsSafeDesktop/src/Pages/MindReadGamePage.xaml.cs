@@ -412,9 +412,9 @@ public partial class MindReadGamePage : ContentPage
 
     private async void OnBack(object? sender, EventArgs e)
     {
-        // Leaving from the reveal or secret stage counts as finishing the round. Leaving from the
-        // secret stage earns 4 stars, and leaving from the reveal stage earns 3.
-        if (!_settled && (StageReveal.IsVisible || StageSecret.IsVisible))
+        // Leaving from the reveal (with a valid answer) or secret stage counts as finishing the
+        // round. Leaving from the secret stage earns 4 stars, and leaving from the reveal stage earns 3.
+        if (!_settled && MindReadEngine.IsPlausible(_answer, _level) && (StageReveal.IsVisible || StageSecret.IsVisible))
         {
             await SettleAsync(StageSecret.IsVisible ? 4 : 3);
             return;
@@ -424,7 +424,7 @@ public partial class MindReadGamePage : ContentPage
 
     protected override bool OnBackButtonPressed()
     {
-        if (!_settled && (StageReveal.IsVisible || StageSecret.IsVisible))
+        if (!_settled && MindReadEngine.IsPlausible(_answer, _level) && (StageReveal.IsVisible || StageSecret.IsVisible))
         {
             // The override must return synchronously, so settling starts without being awaited,
             // and returning true keeps the page open.
