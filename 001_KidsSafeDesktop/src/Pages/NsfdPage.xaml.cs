@@ -21,8 +21,8 @@ public partial class NsfdPage : ContentPage
     protected override async void OnAppearing()
     {
         base.OnAppearing();
-        // The flag is set before the first await, so appearing again during or after extraction
-        // never unpacks or reloads the activity a second time.
+        // The flag is set before the first await, so appearing again during or after a successful
+        // extraction never unpacks or reloads the activity a second time.
         if (_loaded) return;
         _loaded = true;
 
@@ -34,6 +34,11 @@ public partial class NsfdPage : ContentPage
             var path = await Task.Run(() => NsfdAssets.EnsureExtractedAsync());
             _homeUrl = path;
             NsfdView.Source = new UrlWebViewSource { Url = _homeUrl };
+        }
+        catch (System.Exception)
+        {
+            // Extraction failed; allow the next appearance to try again.
+            _loaded = false;
         }
         finally
         {
