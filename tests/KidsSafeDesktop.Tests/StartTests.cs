@@ -166,6 +166,7 @@ public class StartTests
         s.OnUi(() => { ServiceProvider.Get<ISettingsService>().SetPin(""); return 0; });
         s.Do("家长");
         s.Expect("ParentDashboardPage");
+        Assert.Equal(3, s.OnUi(() => s.Driver.CurrentPage!.Navigation.NavigationStack.Count));
     }
 
     [Fact]

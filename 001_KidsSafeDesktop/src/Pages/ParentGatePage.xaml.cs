@@ -5,6 +5,7 @@ namespace KidsSafeDesktop.Pages;
 public partial class ParentGatePage : ContentPage
 {
     private readonly ParentGateViewModel _vm;
+    private bool _dashboardAutoOpened;
 
     public ParentGatePage()
     {
@@ -24,7 +25,23 @@ public partial class ParentGatePage : ContentPage
         // With no PIN set, the gate is skipped and the settings open at once.
         if (!_vm.HasPin)
         {
+            // The push that showed this page reports it appearing again after the dashboard is on
+            // top; that opens no second dashboard. Coming back from it returns to the desktop.
+            if (_dashboardAutoOpened)
+            {
+                if (Navigation.NavigationStack[^1] == this)
+                {
+                    _dashboardAutoOpened = false;
+                    _ = Navigation.PopAsync();
+                }
+                return;
+            }
+            _dashboardAutoOpened = true;
             NavigateToDashboard();
+        }
+        else
+        {
+            _dashboardAutoOpened = false;
         }
     }
 
