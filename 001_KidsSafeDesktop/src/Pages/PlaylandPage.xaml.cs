@@ -41,6 +41,10 @@ public partial class PlaylandPage : ContentPage
 
             GameView.Source = new UrlWebViewSource { Url = ResolveUrl(_gameFile) };
         }
+        catch (Exception ex)
+        {
+            await DisplayAlert("出错了", ex.Message, "好");
+        }
         finally
         {
             // The mask is hidden even when extraction fails.
