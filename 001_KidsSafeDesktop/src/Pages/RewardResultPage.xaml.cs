@@ -157,6 +157,7 @@ public partial class RewardResultPage : ContentPage
                 {
                     star.Scale = 0.2;
                     star.Opacity = 0;
+                    _ = star.FadeTo(1, 220);
                     // ContinueWith runs off the UI thread, so the settle-back scale to 1.0 is sent
                     // back to the main thread.
                     _ = star.ScaleTo(1.25, 220, Easing.CubicOut).ContinueWith(_ =>
