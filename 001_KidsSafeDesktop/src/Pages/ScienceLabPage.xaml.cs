@@ -22,7 +22,7 @@ public partial class ScienceLabPage : ContentPage
     {
         base.OnAppearing();
         // OnAppearing runs again when returning from a pushed page; the flag keeps extraction and
-        // the initial load to the first appearance only.
+        // the initial load to the first successful appearance only.
         if (_loaded) return;
         _loaded = true;
 
@@ -34,6 +34,10 @@ public partial class ScienceLabPage : ContentPage
             var home = await Task.Run(() => ScienceLabAssets.EnsureExtractedAsync());
             _homeUrl = home;
             LabView.Source = new UrlWebViewSource { Url = _homeUrl };
+        }
+        catch (Exception)
+        {
+            _loaded = false;
         }
         finally
         {
