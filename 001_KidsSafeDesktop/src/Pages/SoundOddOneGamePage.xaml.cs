@@ -30,6 +30,7 @@ public partial class SoundOddOneGamePage : ContentPage
     private double _oddFreq = 880;
     private bool _locked = true;
     private bool _started;
+    private bool _missed;
 
     public SoundOddOneGamePage()
     {
@@ -69,6 +70,7 @@ public partial class SoundOddOneGamePage : ContentPage
         _baseFreq = pair.Base;
         _oddFreq = pair.Odd;
         _oddIndex = _rnd.Next(3);
+        _missed = false;
         _locked = true;
 
         // 先说一句提示再放声音：孩子如果没戴耳机或没把系统音量调起来，
@@ -127,7 +129,10 @@ public partial class SoundOddOneGamePage : ContentPage
             // Lock before the awaits below so a second tap during feedback cannot count another
             // hit or start an extra round.
             _locked = true;
-            _hits++;
+            if (!_missed)
+            {
+                _hits++;
+            }
             A11y.Success();
             _sound.PlayNotes((783.99, 110), (1046.50, 200));
             A11y.FlashAsync(btn, Color.FromArgb("#A5D6A7"), 300);
@@ -143,8 +148,9 @@ public partial class SoundOddOneGamePage : ContentPage
         }
         else
         {
-            // A wrong pick leaves the round unlocked and adds no penalty, so the child can listen
-            // again and retry the same three tones.
+            // A wrong pick leaves the round unlocked, so the child can listen again and retry the
+            // same three tones, but the round no longer counts as a hit.
+            _missed = true;
             A11y.Fail();
             _sound.PlayNotes((196, 280));
             A11y.FlashAsync(btn, Color.FromArgb("#FFCDD2"), 280);
