@@ -25,6 +25,7 @@ public partial class SoundSequenceGamePage : ContentPage
     private bool _playing = true;
     private bool _finished;
     private bool _started;
+    private bool _inputPaused;        // 离开页面时孩子正在作答
 
     /// <summary>本关串长：第1关=2 个音，第5关=6 个音。</summary>
     private int CurrentLength => _level + 2;
@@ -40,7 +41,11 @@ public partial class SoundSequenceGamePage : ContentPage
         base.OnAppearing();
         // OnAppearing fires again when returning from another page; this keeps a running game from
         // restarting.
-        if (_started) return;
+        if (_started)
+        {
+            if (_inputPaused) { _inputPaused = false; _playing = false; }
+            return;
+        }
         _started = true;
         BeginLevel();
     }
@@ -48,7 +53,8 @@ public partial class SoundSequenceGamePage : ContentPage
     protected override void OnDisappearing()
     {
         base.OnDisappearing();
-        // Blocks taps while away; it is only cleared again when a sequence finishes playing.
+        // Blocks taps while away; it is cleared again on return if the child was answering, or when a sequence finishes playing.
+        _inputPaused = !_playing;
         _playing = true; // 离开页面后禁止响应点击
     }
 
