@@ -203,6 +203,9 @@ public class MediaTests
         Assert.Contains("已暂停 · 第", s.Screen);
         s.Do("▶ 继续");
         Assert.Contains("正在读 · 第", s.Screen);
+        s.Do("📤 把故事做成图片卡");
+        s.Do("back");
+        Assert.DoesNotContain("[▶ 播放] (disabled)", s.Screen);
         s.Do("⏹ 停止");
         Assert.Contains("准备朗读", s.Screen);
         s.Do("5 分钟");

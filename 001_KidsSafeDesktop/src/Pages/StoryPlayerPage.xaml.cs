@@ -214,6 +214,7 @@ public partial class StoryPlayerPage : ContentPage
         var token = _cts.Token;
         _playing = true;
         _paused = false;
+        _completed = false;
         SetButtons();
         GoodNightLayer.IsVisible = false;
 
@@ -485,5 +486,6 @@ public partial class StoryPlayerPage : ContentPage
         StopSleepTimer();
         _playing = false;
         _paused = false;
+        SetButtons();
     }
 }
