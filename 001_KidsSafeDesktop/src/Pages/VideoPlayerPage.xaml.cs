@@ -110,6 +110,8 @@ public partial class VideoPlayerPage : ContentPage
     private void ShowNarration()
     {
         _showNarration = true;
+        if (_hasVideo)
+            _ = VideoView.EvaluateJavaScriptAsync("var v=document.querySelector('video');if(v)v.pause();");
         VideoView.IsVisible = false;
         NarrationPanel.IsVisible = true;
         ModeButton.Text = "🎬 看视频";
