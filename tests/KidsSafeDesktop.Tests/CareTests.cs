@@ -475,7 +475,8 @@ public class CareTests
     public void ChoreServiceCreditsConfirmedPointsOnlyAndRedeemsWhatIsAffordable()
     {
         using var s = new AppSession();
-        typeof(ChoreService).GetField("_store", BindingFlags.NonPublic | BindingFlags.Static)!.SetValue(null, null);
+        var store = typeof(ChoreService).GetField("_store", BindingFlags.NonPublic | BindingFlags.Static)!;
+        store.SetValue(null, null);
         var points = ChoreService.Store.Points;
         Assert.Equal((false, "还差 20 分才能兑换哦"), ChoreService.Redeem("r1"));
         Assert.True(ChoreService.Complete("t4"));
@@ -493,6 +494,9 @@ public class CareTests
         Assert.True(ChoreService.Redeem("r1").success);
         Assert.Equal((0, 20, 20), (points.Current, points.Total, points.Exchanged));
         Assert.Equal("看 30 分钟动画片", ChoreService.Store.Redemptions.Single().RewardName);
+        foreach (var task in ChoreService.Store.Tasks.ToList()) ChoreService.DeleteTask(task.Id);
+        store.SetValue(null, null);   // read back as on the next start
+        Assert.Equal((0, 20, 1), (ChoreService.Store.Tasks.Count, ChoreService.Store.Points.Total, ChoreService.Store.Redemptions.Count));
     }
 
     [Fact]

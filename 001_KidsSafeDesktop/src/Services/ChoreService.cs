@@ -26,10 +26,9 @@ public static class ChoreService
             if (!string.IsNullOrWhiteSpace(json))
             {
                 var loaded = JsonSerializer.Deserialize<ChoreStore>(json, Opts);
-                // A store with no tasks is treated like missing data and reseeded with the
-                // defaults, so deleting every task also loses the stored records and points on the
-                // next load.
-                if (loaded != null && loaded.Tasks.Count > 0) return loaded;
+                // A stored store is kept as is, even when it has no tasks, so its records and
+                // points survive the next load.
+                if (loaded != null) return loaded;
             }
         }
         catch (Exception ex) { System.Diagnostics.Debug.WriteLine($"[ChoreService.Load] {ex}"); }
