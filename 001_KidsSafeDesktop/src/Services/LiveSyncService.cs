@@ -106,17 +106,17 @@ namespace KidsSafeDesktop.Services
                     if (data == null) throw new Exception("响应为空");
 
                     backoff = TimeSpan.FromSeconds(2); // 健康后重置退避
-                    // The version is taken before pulling, so a failed pull is not retried until
-                    // the server reports another change.
+                    // The version is recorded only after a successful pull, so a failed pull is
+                    // retried on the next pass.
                     if (data.changed && data.version != _version)
                     {
-                        _version = data.version;
-                        _updateCount++;
                         var ok = await _sync.PullAsync();
+                        if (ok) { _version = data.version; _updateCount++; }
                         _status = ok
                             ? $"已连接 · 已更新 {_updateCount} 次（{DateTime.Now:HH:mm:ss}）"
                             : "已连接 · 拉取失败：" + _sync.Status;
                         if (ok) ConfigUpdated?.Invoke(this, "家长端的配置已更新并生效");
+                        else await Task.Delay(backoff, ct);
                     }
                     else
                     {
