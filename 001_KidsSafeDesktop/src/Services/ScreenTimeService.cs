@@ -67,7 +67,16 @@ public class ScreenTimeService : IScreenTimeService
     {
         lock (_sync)
         {
-            _sessionAccumSeconds = (DateTime.Now - _sessionStart).TotalSeconds;
+            var now = DateTime.Now;
+            if (now.Date != _sessionStart.Date)
+            {
+                // 跨日：午夜前的部分归入前一天，新的一天从零开始并解除锁定
+                var prevKey = "kids_used_" + _sessionStart.ToString("yyyyMMdd");
+                Preferences.Default.Set(prevKey, Preferences.Default.Get(prevKey, 0d) + (now.Date - _sessionStart).TotalSeconds);
+                _sessionStart = now.Date;
+                IsLockedOut = false;
+            }
+            _sessionAccumSeconds = (now - _sessionStart).TotalSeconds;
         }
         Recompute();
     }
