@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.Text.Json;
 using Microsoft.Maui.Networking;
 using KidsSafeDesktop.Models;
@@ -37,9 +38,9 @@ public class WeatherService : IWeatherService
             var (lat, lon, cityName) = await ResolveLocationAsync(city);
             if (lat == null || lon == null) return null;
 
-            // Coordinates are formatted to three decimals; the format uses the current culture, so
-            // a comma decimal separator would change the query.
-            var url = $"https://api.open-meteo.com/v1/forecast?latitude={lat.Value:0.000}&longitude={lon.Value:0.000}" +
+            // Coordinates are formatted to three decimals with the invariant culture, so the query
+            // always uses a dot as the decimal separator.
+            var url = $"https://api.open-meteo.com/v1/forecast?latitude={lat.Value.ToString("0.000", CultureInfo.InvariantCulture)}&longitude={lon.Value.ToString("0.000", CultureInfo.InvariantCulture)}" +
                       $"&current=temperature_2m,relative_humidity_2m,weather_code,wind_speed_10m&timezone=auto";
             using var resp = await _http.GetAsync(At(url));
             if (!resp.IsSuccessStatusCode) return null;
@@ -66,7 +67,7 @@ public class WeatherService : IWeatherService
             var (lat, lon, cityName) = await ResolveLocationAsync(city);
             if (lat == null || lon == null) return null;
 
-            var url = $"https://api.open-meteo.com/v1/forecast?latitude={lat.Value:0.000}&longitude={lon.Value:0.000}" +
+            var url = $"https://api.open-meteo.com/v1/forecast?latitude={lat.Value.ToString("0.000", CultureInfo.InvariantCulture)}&longitude={lon.Value.ToString("0.000", CultureInfo.InvariantCulture)}" +
                       $"&current=temperature_2m,relative_humidity_2m,weather_code,wind_speed_10m" +
                       $"&hourly=temperature_2m,weather_code,precipitation_probability" +
                       $"&forecast_days=1&timezone=auto";
