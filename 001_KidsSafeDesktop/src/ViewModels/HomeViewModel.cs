@@ -4,6 +4,7 @@ using KidsSafeDesktop.Services;
 using Microsoft.Maui.Controls;
 using System.Threading.Tasks;
 using System.Timers;
+using Microsoft.Maui.ApplicationModel;
 
 namespace KidsSafeDesktop.ViewModels;
 
@@ -20,8 +21,8 @@ public class HomeViewModel : BaseViewModel
         { "🐯", "🐰", "🐻", "🐼", "🦁", "🐸", "🐥", "🐨", "🦊", "🐶", "🐱", "🐵" };
 
     /// <summary>
-    /// System.Timers fires on a thread-pool thread, so the property updates from OnClockTick run
-    /// off the UI thread.
+    /// System.Timers fires on a thread-pool thread, so OnClockTick posts the property updates
+    /// to the UI thread.
     /// </summary>
     private readonly System.Timers.Timer _clockTimer = new(1000);
     private string _clockText = string.Empty;
@@ -309,8 +310,11 @@ public class HomeViewModel : BaseViewModel
 
     private void OnClockTick(object? sender, ElapsedEventArgs e)
     {
-        UpdateClock();
-        UpdateRemaining();
+        MainThread.BeginInvokeOnMainThread(() =>
+        {
+            UpdateClock();
+            UpdateRemaining();
+        });
     }
 
     private void UpdateClock()
