@@ -282,7 +282,7 @@ public class ParentDashboardViewModel : BaseViewModel
             // is off.
             if (s.EyeCareEnabled)
                 return $"当前生效中 ✅（常开，{(int)System.Math.Round(EyeCareRules.ToOpacity(s.EyeCareIntensity) * 100)}% 遮罩）";
-            if (s.EyeCareAutoEnabled)
+            if (s.EyeCareAutoEnabled && effective)
                 return "定时生效中 ✅（" + EyeCareRules.DescribeRange(s) + "）";
             return effective ? "当前生效中 ✅" : "当前未生效（到设定时段会自动开启）";
         }
