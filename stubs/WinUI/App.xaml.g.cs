@@ -1,4 +1,4 @@
-// Stand-in for what WinUI's XAML compiler generates from 002_KidsSafeDesktop/src/WinUI/App.xaml
+// Stand-in for what WinUI's XAML compiler generates from WinUI/App.xaml
 // (App.g.i.cs): InitializeComponent, which loads the markup once. That markup declares only the
 // root MauiWinUIApplication element, so loading it sets nothing.
 namespace KidsSafeDesktop.WinUI;
