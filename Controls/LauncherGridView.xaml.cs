@@ -281,7 +281,7 @@ public partial class LauncherGridView : Grid
         // The tile shrinks only when the even row split leaves less than the width-based size, and
         // never below 56. For example, height 400 with 3 rows gives a row span of 133, so the tile
         // is 133 - 46 = 87. Height 600 with 4 rows gives 104, so the tile stays at 100.
-        if (tileByHeight < tile) tile = Math.Max(56, tileByHeight);
+        if (tileByHeight < tile) tile = Math.Max(LauncherMetrics.MinTile, tileByHeight);
         return (cols, rows, tile);
     }
 

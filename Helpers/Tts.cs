@@ -44,7 +44,7 @@ public static class Tts
             var options = (locale == null && !bendPitch) ? null : new SpeechOptions
             {
                 Locale = locale,
-                Pitch = bendPitch ? Math.Clamp(pitch, 0.5f, 1.6f) : null
+                Pitch = bendPitch ? Math.Clamp(pitch, Models.VoiceStyles.MinPitch, Models.VoiceStyles.MaxPitch) : null
             };
 
             await TextToSpeech.SpeakAsync(text, options, ct);
@@ -61,7 +61,7 @@ public static class Tts
             try
             {
                 var fb = Math.Abs(pitch - 1.0f) > 0.001f
-                    ? new SpeechOptions { Pitch = Math.Clamp(pitch, 0.5f, 1.6f) }
+                    ? new SpeechOptions { Pitch = Math.Clamp(pitch, Models.VoiceStyles.MinPitch, Models.VoiceStyles.MaxPitch) }
                     : null;
                 await TextToSpeech.SpeakAsync(text, fb, ct);
             }

@@ -105,7 +105,7 @@ public partial class GoGamePage : ContentPage
         // 找最近的交叉点，离得太远的点击不算。
         var col = (int)Math.Round((p.X - ox) / cell);
         var row = (int)Math.Round((p.Y - oy) / cell);
-        if (row < 0 || row >= 9 || col < 0 || col >= 9) return;
+        if (row < 0 || row >= GoEngine.Size || col < 0 || col >= GoEngine.Size) return;
         var gx = ox + col * cell;
         var gy = oy + row * cell;
         // The tap must land within 0.62 of a cell from the intersection on each axis. With cell =

@@ -79,8 +79,8 @@ public static class DiaryStore
         // overwrites another.
         if (string.IsNullOrWhiteSpace(entry.Id))
             entry.Id = Guid.NewGuid().ToString("n");
-        if (!string.IsNullOrEmpty(entry.Body) && entry.Body.Length > 20000)
-            entry.Body = entry.Body[..20000];
+        if (!string.IsNullOrEmpty(entry.Body) && entry.Body.Length > DiaryCatalog.MaxBodyLength)
+            entry.Body = entry.Body[..DiaryCatalog.MaxBodyLength];
         // UpdatedAt uses local time, while Date and Time come from the caller.
         entry.UpdatedAt = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
         var idx = list.FindIndex(e => e.Id == entry.Id);

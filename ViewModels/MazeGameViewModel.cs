@@ -51,7 +51,7 @@ namespace KidsSafeDesktop.ViewModels
             Generate();
             // Backing fields are set directly, so the position is reset without raising change
             // notices for PlayerRow or PlayerCol.
-            _pr = 1; _pc = 1; _moves = 0;
+            _pr = StartPos.R; _pc = StartPos.C; _moves = 0;
             Finished = false;
         }
 
