@@ -56,8 +56,7 @@ public partial class ChildPsychPage : ContentPage
         {
             // 文件解压走后台线程；Source 和看门狗必须回到 UI 线程操作
             // （WebViewSource 在其他线程无法创建）。
-            var url = await Task.Run(() => ChildPsychAssets.EnsureExtractedAsync());
-            _homeUrl = url;
+            _homeUrl = await Task.Run(() => ChildPsychAssets.EnsureExtractedAsync());
             if (token != _loadToken) return;
             await WaitForHandlerAsync();
             if (token != _loadToken) return;

@@ -498,8 +498,7 @@ public partial class ChoreHeroPage : ContentPage
 
         // The week totals are summed from the per-day stats. The streak is not tied to the
         // selected week, because StreakDays takes no offset.
-        var totalPoints = stats.Sum(s => s.Points);
-        WeekPoints.Text = totalPoints.ToString();
+        WeekPoints.Text = stats.Sum(s => s.Points).ToString();
         WeekTasks.Text = stats.Sum(s => s.Count).ToString();
         WeekStreak.Text = ChoreService.StreakDays().ToString();
 

@@ -58,8 +58,7 @@ public partial class Edu36Page : ContentPage
         try
         {
             // Extraction runs off the UI thread so the loading overlay stays responsive.
-            var home = await Task.Run(() => Edu36Assets.EnsureExtractedAsync());
-            _homeUrl = home;
+            _homeUrl = await Task.Run(() => Edu36Assets.EnsureExtractedAsync());
             if (token != _loadToken) return;
 
             await WaitForHandlerAsync();

@@ -157,7 +157,6 @@ public partial class MathRhymeDetailPage : Microsoft.Maui.Controls.ContentPage
         // Skips the push when lockout is already on top, since the event and the check in
         // OnAppearing can both fire.
         if (Navigation.NavigationStack.LastOrDefault() is LockoutPage) return;
-        var lockout = new LockoutPage();
-        await Navigation.PushAsync(lockout);
+        await Navigation.PushAsync(new LockoutPage());
     }
 }

@@ -31,8 +31,7 @@ public partial class NsfdPage : ContentPage
         try
         {
             // Extraction runs on a worker thread so the spinner keeps animating.
-            var path = await Task.Run(() => NsfdAssets.EnsureExtractedAsync());
-            _homeUrl = path;
+            _homeUrl = await Task.Run(() => NsfdAssets.EnsureExtractedAsync());
             NsfdView.Source = new UrlWebViewSource { Url = _homeUrl };
         }
         catch (System.Exception)

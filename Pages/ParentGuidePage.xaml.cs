@@ -85,8 +85,7 @@ public partial class ParentGuidePage : ContentPage
         try
         {
             // 解压放到后台线程，解压完在主线程拿到首页地址。
-            var home = await Task.Run(() => ParentGuideAssets.EnsureExtractedAsync());
-            _homeUrl = home;
+            _homeUrl = await Task.Run(() => ParentGuideAssets.EnsureExtractedAsync());
             // Checked after each await, because the user can press retry or refresh while
             // extraction or the handler wait is still running.
             if (token != _loadToken) return;

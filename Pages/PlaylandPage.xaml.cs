@@ -36,8 +36,7 @@ public partial class PlaylandPage : ContentPage
         {
             // Extraction runs off the UI thread; the returned home URL is the base for every game
             // path.
-            var homeUrl = await Task.Run(() => PlaylandAssets.EnsureExtractedAsync());
-            _homeUrl = homeUrl;
+            _homeUrl = await Task.Run(() => PlaylandAssets.EnsureExtractedAsync());
 
             GameView.Source = new UrlWebViewSource { Url = ResolveUrl(_gameFile) };
         }

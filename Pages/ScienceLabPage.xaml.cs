@@ -31,8 +31,7 @@ public partial class ScienceLabPage : ContentPage
         try
         {
             // Extraction runs off the UI thread so the spinner keeps animating.
-            var home = await Task.Run(() => ScienceLabAssets.EnsureExtractedAsync());
-            _homeUrl = home;
+            _homeUrl = await Task.Run(() => ScienceLabAssets.EnsureExtractedAsync());
             LabView.Source = new UrlWebViewSource { Url = _homeUrl };
         }
         catch (Exception)

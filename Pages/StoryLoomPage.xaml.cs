@@ -448,8 +448,7 @@ public partial class StoryLoomPage : ContentPage
         // The step waits first and runs its work afterwards, so each row shows "正在…" for the full
         // delay before its record is pushed.
         await Task.Delay(delayMs);
-        string body = work();
-        SetRowDone(key, body);
+        SetRowDone(key, work());
     }
 
     // MARK: - 故事卡（逐段呈现，再显示全文）

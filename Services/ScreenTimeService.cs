@@ -54,8 +54,7 @@ public class ScreenTimeService : IScreenTimeService
     {
         lock (_sync)
         {
-            var key = UsedKey();
-            Preferences.Default.Remove(key);
+            Preferences.Default.Remove(UsedKey());
             IsLockedOut = false;
             _sessionStart = DateTime.Now;
             _sessionAccumSeconds = 0;
@@ -91,8 +90,7 @@ public class ScreenTimeService : IScreenTimeService
             limitSeconds = TimeSpan.FromMinutes(settings.Current.DailyLimitMinutes).TotalSeconds;
             usedSeconds = LoadUsedSeconds() + _sessionAccumSeconds;
         }
-        var remaining = TimeSpan.FromSeconds(Math.Max(0, limitSeconds - usedSeconds));
-        Remaining = remaining;
+        Remaining = TimeSpan.FromSeconds(Math.Max(0, limitSeconds - usedSeconds));
 
         if (!IsLockedOut && limitSeconds > 0 && usedSeconds >= limitSeconds)
         {
@@ -110,8 +108,7 @@ public class ScreenTimeService : IScreenTimeService
 
     private double LoadUsedSeconds()
     {
-        var key = UsedKey();
-        return Preferences.Default.Get(key, 0d);
+        return Preferences.Default.Get(UsedKey(), 0d);
     }
 
     private void PersistUsed()

@@ -71,8 +71,7 @@ public class ThemeService : INotifyPropertyChanged
         var settings = ServiceProvider.Get<ISettingsService>();
         // An unknown or missing saved ThemeId falls back to the first theme rather than leaving
         // the theme unchanged.
-        var t = Themes.FirstOrDefault(x => x.Id == settings.Current.ThemeId) ?? Themes[0];
-        CurrentTheme = t;
+        CurrentTheme = Themes.FirstOrDefault(x => x.Id == settings.Current.ThemeId) ?? Themes[0];
     }
 
     public void SetTheme(string id)

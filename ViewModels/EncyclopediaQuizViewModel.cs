@@ -95,8 +95,7 @@ public class EncyclopediaQuizViewModel : BaseViewModel
         int rounds = DifficultyHelper.Rounds(_difficulty);
         // A random shuffle takes up to Rounds distinct questions; if the bank is smaller, the deck
         // is shorter and progress and MaxScore use the real deck size.
-        var picked = EncyclopediaData.Questions.OrderBy(_ => _rnd.Next()).Take(rounds).ToList();
-        _deck.AddRange(picked);
+        _deck.AddRange(EncyclopediaData.Questions.OrderBy(_ => _rnd.Next()).Take(rounds));
         _index = 0;
         _score = 0;
         Finished = false;

@@ -65,8 +65,7 @@ public class FindColorGameViewModel : BaseViewModel
         var n = DifficultyHelper.Rounds(_difficulty);
         // Take quietly returns fewer items when Colors holds fewer than the round count, so the
         // deck size, not the setting, is the round total.
-        var shuffled = GamesData.Colors.OrderBy(_ => _rnd.Next()).Take(n).ToList();
-        _deck.AddRange(shuffled);
+        _deck.AddRange(GamesData.Colors.OrderBy(_ => _rnd.Next()).Take(n));
         _index = 0;
         _score = 0;
         Finished = false;

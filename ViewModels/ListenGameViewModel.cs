@@ -62,8 +62,7 @@ public class ListenGameViewModel : BaseViewModel
         int rounds = DifficultyHelper.Rounds(_difficulty);
         // Draws a random set of distinct cards. If WordCards has fewer cards than Rounds, the deck
         // is just shorter, and MaxScore follows _deck.Count.
-        var picked = GamesData.WordCards.OrderBy(_ => _rnd.Next()).Take(rounds).ToList();
-        _deck.AddRange(picked);
+        _deck.AddRange(GamesData.WordCards.OrderBy(_ => _rnd.Next()).Take(rounds));
         _index = 0;
         _score = 0;
         Finished = false;

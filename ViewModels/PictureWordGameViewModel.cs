@@ -130,8 +130,7 @@ public class PictureWordGameViewModel : BaseViewModel
         var rounds = DifficultyHelper.Rounds(_difficulty);
         // Shuffles by random sort keys; when the pool is smaller than the round count the deck is
         // simply shorter.
-        var cards = GamesData.WordCards.OrderBy(_ => _rnd.Next()).Take(rounds).ToList();
-        _deck.AddRange(cards);
+        _deck.AddRange(GamesData.WordCards.OrderBy(_ => _rnd.Next()).Take(rounds));
 
         _index = 0;
         _score = 0;

@@ -88,8 +88,7 @@ public class TypingGameViewModel : BaseViewModel
 
         // Shuffles by sorting on random keys; Take returns fewer words when Rounds exceeds the
         // pool size, and the progress text uses the deck's real count.
-        var chosen = pool.OrderBy(_ => _rnd.Next()).Take(cnt).ToList();
-        _deck = chosen;
+        _deck = pool.OrderBy(_ => _rnd.Next()).Take(cnt).ToList();
         _index = 0; _score = 0; Finished = false;
         UpdateScore();
         LoadWord();
