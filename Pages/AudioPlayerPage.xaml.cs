@@ -366,14 +366,14 @@ public partial class AudioPlayerPage : ContentPage
                 }
             };
 
-            var idx = new Label
+            var indexLabel = new Label
             {
                 Text = isCurrent ? "🔊" : $"{i + 1}.",
                 FontSize = 16,
                 TextColor = isCurrent ? Color.FromArgb("#00897B") : Color.FromArgb("#888"),
                 VerticalOptions = LayoutOptions.Center
             };
-            row.Add(idx, 0, 0);
+            row.Add(indexLabel, 0, 0);
 
             var nameLabel = new Label
             {

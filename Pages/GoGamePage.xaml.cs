@@ -301,7 +301,7 @@ public partial class GoGamePage : ContentPage
             : diff >= -10 ? 3
             : 2;
 
-        var goType = KidsSafeDesktop.Models.GameCatalog.All.First(g => g.Type == KidsSafeDesktop.Models.GameType.Go);
+        var goGame = KidsSafeDesktop.Models.GameCatalog.All.First(g => g.Type == KidsSafeDesktop.Models.GameType.Go);
         var message = diff > 0
             ? "你守住了自己的地盘，还吃掉了对方的子。围棋赢在耐心，你做到了。"
             : diff < 0
@@ -310,7 +310,7 @@ public partial class GoGamePage : ContentPage
 
         await RewardWatcher.ShowForGameAsync(
             this,
-            goType,
+            goGame,
             stars,
             $"黑棋 {black} 子 · 白棋 {white} 子",
             message,

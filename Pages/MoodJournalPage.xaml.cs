@@ -16,7 +16,7 @@ public partial class MoodJournalPage : ContentPage
 
     void Render()
     {
-        var week = CareJournal.Recent(14);
+        var recent = CareJournal.Recent(14);
         var all = CareJournal.All();
 
         // trend bars
@@ -27,12 +27,12 @@ public partial class MoodJournalPage : ContentPage
         TrendHost.RowDefinitions.Clear();
         TrendHost.RowDefinitions.Add(new RowDefinition(GridLength.Star));
 
-        for (int i = 0; i < week.Count; i++)
+        for (int i = 0; i < recent.Count; i++)
         {
             // Each day's column is added before Grid.SetColumn(col, i), so index i always exists
             // and the 14 days share the width equally.
             TrendHost.ColumnDefinitions.Add(new ColumnDefinition(GridLength.Star));
-            var (day, entry) = week[i];
+            var (day, entry) = recent[i];
 
             var col = new VerticalStackLayout
             {
@@ -82,7 +82,7 @@ public partial class MoodJournalPage : ContentPage
         MostLabel.Text = mostId == null ? "—" : CareCatalog.MoodOf(mostId.Key).Emoji;
 
         // a gentle insight, never clinical
-        var filled = week.Count(r => r.Item2 != null);
+        var filled = recent.Count(r => r.Item2 != null);
         if (all.Count == 0)
         {
             InsightLabel.Text = "还没有记录。心情不好说出口的时候，点一个表情就够了——不用解释。";
@@ -92,9 +92,9 @@ public partial class MoodJournalPage : ContentPage
             var parts = new List<string> { $"最近 14 天你记录了 {filled} 天。" };
             // Sad and lonely moods are counted over every entry, not just the 14-day window, so
             // older entries can still trigger the helpline note. `filled` only covers the window.
-            var lowish = all.Count(e => e.MoodId == "lonely");
+            var lonely = all.Count(e => e.MoodId == "lonely");
             var sad = all.Count(e => e.MoodId == "sad");
-            if (lowish + sad >= 3)
+            if (lonely + sad >= 3)
             {
                 parts.Add("「想人」和「难过」出现得比较多。这不代表你不好，只是你最近确实有点累。要不要试试「呼吸放松」，或者打 12355 找个人说说？");
             }
