@@ -53,7 +53,8 @@ public partial class SoundSequenceGamePage : ContentPage
     protected override void OnDisappearing()
     {
         base.OnDisappearing();
-        // Blocks taps while away; it is cleared again on return if the child was answering, or when a sequence finishes playing.
+        // Blocks taps while away; it is cleared again on return if the child was answering, or when
+        // a sequence finishes playing.
         _inputPaused = !_playing;
         _playing = true; // 离开页面后禁止响应点击
     }
