@@ -286,7 +286,8 @@ public partial class AudioPlayerPage : ContentPage
         });
     }
 
-    private void OnPlayerEnded(object? sender, EventArgs e) => OnPlaybackEnded();
+    // Ended may arrive off the UI thread; the page's state and views are handled on the main thread.
+    private void OnPlayerEnded(object? sender, EventArgs e) => MainThread.BeginInvokeOnMainThread(OnPlaybackEnded);
 
     private void OnPlaybackEnded()
     {
@@ -297,10 +298,8 @@ public partial class AudioPlayerPage : ContentPage
         // (IndexOf gives -1), simply stops.
         if (idx >= 0 && idx < _group.Items.Count - 1)
         {
-            // Ended may arrive off the UI thread; the next item is prepared and played on a
-            // worker, while PrepareAsync and SetPlaying marshal their UI updates to the main
-            // thread.
-            _ = Task.Run(async () =>
+            // The next item is prepared and played on the main thread, as a tap on ⏭ would.
+            _ = MainThread.InvokeOnMainThreadAsync(async () =>
             {
                 await PrepareAsync(_group.Items[idx + 1]);
                 await PlayAsync();

@@ -23,6 +23,10 @@ public partial class SoundTreasureGamePage : ContentPage
     private static readonly string[] DirNames =
         { "左上", "上面", "右上", "左边", "中间", "右边", "左下", "下面", "右下" };
 
+    // The tone tells the cell: its row by pitch (top high, bottom low), its column by the ear it
+    // is heard in (left, both, right).
+    private static readonly double[] RowPitch = { 1174.66, 880, 659.25 };
+
     public SoundTreasureGamePage()
     {
         InitializeComponent();
@@ -160,7 +164,7 @@ public partial class SoundTreasureGamePage : ContentPage
         // Timer ticks can still arrive after a correct answer locks the board; this keeps those
         // ticks silent.
         if (_locked) return;
-        _sound.PlayNotes((880, 200));
+        _sound.PlayNotesAt(_target % 3 - 1, (RowPitch[_target / 3], 200));
     }
 
     private void StopBeep()
@@ -210,7 +214,7 @@ public partial class SoundTreasureGamePage : ContentPage
     private void OnReplaySound(object sender, EventArgs e)
     {
         if (_locked || _target < 0) return;
-        _sound.PlayNotes((880, 260));
+        _sound.PlayNotesAt(_target % 3 - 1, (RowPitch[_target / 3], 260));
     }
 
     private async void OnBack(object sender, EventArgs e)

@@ -119,10 +119,8 @@ public static class DiaryLock
                 remainingSeconds = (int)Math.Ceiling(left.TotalSeconds);
                 return DiaryUnlockResult.Locked;
             }
-            // Once the lockout ends the fail count starts again from zero, so the next tier is
-            // reached only by failing again within a fresh run.
+            // Once the lockout ends the fail count stands, so later failures reach the next tier.
             s.LockedUntilTicks = 0;
-            s.Fails = 0;
         }
 
         byte[] salt, stored;
@@ -144,7 +142,8 @@ public static class DiaryLock
         }
 
         s.Fails++;
-        // Failures 1–4 have no wait; the 5th waits 60 s, 8th 180 s, and 12th or later 300 s.
+        // Failures 1–4 have no wait; the 5th to 7th wait 60 s, the 8th to 11th 180 s, and the
+        // 12th or later 300 s.
         var wait = s.Fails >= 12 ? 300 : s.Fails >= 8 ? 180 : s.Fails >= 5 ? 60 : 0;
         if (wait > 0)
         {

@@ -9,4 +9,6 @@ public interface ISoundService
     void PlayWin();
     /// <summary>Takes notes as written, e.g. PlayNotes((740, 80), (988, 90)), or a ready list.</summary>
     void PlayNotes(params IReadOnlyList<(double Freq, int Ms)> notes);
+    /// <summary>Notes heard from one side: pan -1 is the left ear only, 0 both ears, 1 the right ear only.</summary>
+    void PlayNotesAt(double pan, params IReadOnlyList<(double Freq, int Ms)> notes);
 }

@@ -40,6 +40,7 @@ public class StubSoundService : ISoundService
     public void PlayWrong() { }
     public void PlayWin() { }
     public void PlayNotes(IReadOnlyList<(double Freq, int Ms)> notes) { }
+    public void PlayNotesAt(double pan, IReadOnlyList<(double Freq, int Ms)> notes) { }
 }
 
 /// <summary>

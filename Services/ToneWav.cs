@@ -7,8 +7,10 @@ namespace KidsSafeDesktop.Services;
 /// <summary>极简 WAV 合成:纯正弦音(带首尾淡入淡出)。</summary>
 public static class ToneWav
 {
-    public static byte[] Generate(IEnumerable<(double hz, int ms)> notes, int sampleRate = 22050)
+    /// <summary>Without a pan the tone is mono; a pan from -1 (left only) to 1 (right only) writes two channels.</summary>
+    public static byte[] Generate(IEnumerable<(double hz, int ms)> notes, int sampleRate = 22050, double? pan = null)
     {
+        double[] gains = pan is double p ? new[] { Math.Min(1, 1 - p), Math.Min(1, 1 + p) } : new[] { 1.0 };
         var data = new List<byte>(8192);
         foreach (var (hz, ms) in notes)
         {
@@ -24,8 +26,12 @@ public static class ToneWav
                 double env = Math.Min(1, (double)i / fade) * Math.Min(1, (double)(n - i) / fade);
                 // Amplitude 0.32 keeps peaks near 10485, well inside the 16-bit range.
                 var s = (short)(Math.Sin(2 * Math.PI * hz * t) * 0.32 * env * 32767);
-                // Little-endian 16-bit samples, low byte first.
-                data.Add((byte)(s & 0xFF)); data.Add((byte)(s >> 8));
+                // Little-endian 16-bit samples, low byte first; a stereo frame is left, then right.
+                foreach (var g in gains)
+                {
+                    var c = (short)(s * g);
+                    data.Add((byte)(c & 0xFF)); data.Add((byte)(c >> 8));
+                }
             }
         }
         var wav = new byte[44 + data.Count];
@@ -36,10 +42,10 @@ public static class ToneWav
         Encoding.ASCII.GetBytes("fmt ").CopyTo(wav, 12);
         BitConverter.GetBytes(16).CopyTo(wav, 16);
         BitConverter.GetBytes((short)1).CopyTo(wav, 20);                 // PCM
-        BitConverter.GetBytes((short)1).CopyTo(wav, 22);                 // 单声道
+        BitConverter.GetBytes((short)gains.Length).CopyTo(wav, 22);      // 声道数
         BitConverter.GetBytes(sampleRate).CopyTo(wav, 24);
-        BitConverter.GetBytes(sampleRate * 2).CopyTo(wav, 28);           // 字节率
-        BitConverter.GetBytes((short)2).CopyTo(wav, 32);                 // 块对齐
+        BitConverter.GetBytes(sampleRate * 2 * gains.Length).CopyTo(wav, 28); // 字节率
+        BitConverter.GetBytes((short)(2 * gains.Length)).CopyTo(wav, 32);     // 块对齐
         BitConverter.GetBytes((short)16).CopyTo(wav, 34);                // 位深
         Encoding.ASCII.GetBytes("data").CopyTo(wav, 36);
         BitConverter.GetBytes(data.Count).CopyTo(wav, 40);

@@ -24,6 +24,12 @@ public class WindowsSoundService : ISoundService
         Play(ToneWav.Generate(arr, 22050));
     }
 
+    public void PlayNotesAt(double pan, IReadOnlyList<(double Freq, int Ms)> notes)
+    {
+        if (notes == null || notes.Count == 0) return;
+        Play(ToneWav.Generate(notes, 22050, pan));
+    }
+
     private static void Play(byte[] wav)
     {
         Task.Run(async () =>

@@ -1,6 +1,8 @@
 using System.Diagnostics;
 using System.Reflection;
 using System.Text.RegularExpressions;
+using System.Text.Json.Nodes;
+using Microsoft.Maui.Storage;
 
 namespace KidsSafeDesktop.Tests;
 
@@ -346,17 +348,20 @@ public class CareTests
     public void SoundTreasureFindsTheSoundingCell()
     {
         using var s = Special("声音寻宝", "SoundTreasureGamePage");
-        var before = Tones(s);
-        for (var pass = 0; pass < 3 && s.Screen.Contains("第 1 / 6 题"); pass++)
-        {
-            foreach (var cell in s.Numbers(" · "))
-            {
-                s.Do(cell);
-                if (!s.Screen.Contains("第 1 / 6 题") || s.Screen.Contains("✅")) break;
-            }
-        }
+        // The beep is the one two-channel tone: the ear it is heard in gives the column, its pitch the row.
+        byte[]? beep = null;
+        Assert.True(s.Driver.WaitUntil(() => (beep = Tones(s).Select(File.ReadAllBytes)
+            .FirstOrDefault(w => w.Length > 44 && w[22] == 2 && BitConverter.ToInt32(w, 40) == w.Length - 44)) != null, TimeSpan.FromSeconds(5)), "no two-channel beep");
+        var frames = Enumerable.Range(0, (beep!.Length - 44) / 4).Select(i => (L: BitConverter.ToInt16(beep, 44 + 4 * i), R: BitConverter.ToInt16(beep, 46 + 4 * i))).ToList();
+        double left = frames.Sum(f => Math.Abs(f.L)), right = frames.Sum(f => Math.Abs(f.R));
+        var column = left > 2 * right ? 0 : right > 2 * left ? 2 : 1;
+        var hz = frames.Zip(frames.Skip(1)).Count(p => p.First.L + p.First.R < 0 && p.Second.L + p.Second.R >= 0) * 22050.0 / frames.Count;
+        var cells = s.Numbers(" · ");
+        var cell = (hz > 1000 ? 0 : hz > 750 ? 1 : 2) * 3 + column;
+        s.Do(cells[(cell + 1) % 9]);
+        Assert.Contains("再听一听", s.Screen);
+        s.Do(cells[cell]);
         Assert.True(Shows(s, "第 2 / 6 题"), s.Screen);
-        PlayedNewTones(s, before);
     }
 
     [Fact]
@@ -444,6 +449,14 @@ public class CareTests
         Assert.Equal((DiaryUnlockResult.Wrong, 60), (DiaryLock.Verify("1111", out wait), wait));
         Assert.Equal(DiaryUnlockResult.Locked, DiaryLock.Verify("2580", out wait));
         Assert.InRange(DiaryLock.RemainingLockSeconds, 1, 60);
+        // A lockout that runs out keeps the count: the 6th and 7th failures wait 60 s, the 8th 180 s.
+        foreach (var expected in new[] { 60, 60, 180 })
+        {
+            var state = JsonNode.Parse(Preferences.Get("diary_lock_v1", ""))!;
+            state["LockedUntilTicks"] = DateTime.UtcNow.AddSeconds(-1).Ticks;
+            Preferences.Set("diary_lock_v1", state.ToJsonString());
+            Assert.Equal((DiaryUnlockResult.Wrong, expected), (DiaryLock.Verify("1111", out wait), wait));
+        }
         DiaryLock.SetPin("1357");
         Assert.Equal((0, 0), (DiaryLock.Fails, DiaryLock.RemainingLockSeconds));
         Assert.Equal(DiaryUnlockResult.Ok, DiaryLock.Verify("1357", out _));

@@ -117,7 +117,19 @@ public class MediaTests
         s.Do("不挑食的小狮子");
         s.Do("← 返回");
         // The packaged songs last one second each.
-        var said = Said(() => { s.Do("伦敦大桥"); Assert.True(Until(s, "🎵 小蜜蜂", 4)); Thread.Sleep(1500); }, "");
+        var offUi = false;
+        var said = Said(() =>
+        {
+            s.Do("伦敦大桥");
+            // The CD and the rest of the page change on the UI thread, also when a song's end moves on.
+            s.Driver.OnUi(() =>
+            {
+                var page = s.Driver.CurrentPage!;
+                page.FindByName<View>("CdCover").PropertyChanged += (_, _) => offUi |= page.Dispatcher.IsDispatchRequired;
+            });
+            Assert.True(Until(s, "🎵 小蜜蜂", 4)); Thread.Sleep(1500);
+        }, "");
+        Assert.False(offUi);
         Assert.DoesNotContain("爱帮忙的小星星", said);
         Assert.Contains("🎵 小蜜蜂", s.Screen);
         Assert.Contains("[▶️]", s.Screen);
