@@ -289,7 +289,7 @@ public partial class AudioPlayerPage : ContentPage
     // Ended may arrive off the UI thread; the page's state and views are handled on the main thread.
     private void OnPlayerEnded(object? sender, EventArgs e) => MainThread.BeginInvokeOnMainThread(OnPlaybackEnded);
 
-    private void OnPlaybackEnded()
+    private async void OnPlaybackEnded()
     {
         // 自然音循环播放，不会触发 Ended；歌曲 / 故事播完后自动播放下一曲
         if (_item.Kind == KidsAudioKind.Ambient) return;
@@ -298,12 +298,9 @@ public partial class AudioPlayerPage : ContentPage
         // (IndexOf gives -1), simply stops.
         if (idx >= 0 && idx < _group.Items.Count - 1)
         {
-            // The next item is prepared and played on the main thread, as a tap on ⏭ would.
-            _ = MainThread.InvokeOnMainThreadAsync(async () =>
-            {
-                await PrepareAsync(_group.Items[idx + 1]);
-                await PlayAsync();
-            });
+            // Already on the main thread: the next item is prepared and played as a tap on ⏭ would.
+            await PrepareAsync(_group.Items[idx + 1]);
+            await PlayAsync();
         }
         else
         {
